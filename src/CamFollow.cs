@@ -1,0 +1,155 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+
+
+// Script für Kamera und "CameraShake"
+public class CamFollow : MonoBehaviour
+{
+  
+
+
+    public bool Infinite;// Für Infinitymodus (braucht keine Begrenzung)
+
+
+    public GameObject camDestination; // "Marker" für Kamera
+
+    public Camera cam; // Hier ist nur die Kamera (auf Objekt "Kamera")
+
+    public Camera camShake; // Andere Kamera Position
+
+    public float distMax; // Position/Höhe, wo Kameraangle aufhört zu folgen
+
+    public Vector3 Pos;
+
+
+    bool follow, follow2;
+    public bool shake;
+
+    void Start()
+    {
+        Application.targetFrameRate = 60;
+        cam = this.gameObject.GetComponent<Camera>(); //Hier wird "cam" zu der Kamera, die wir benutzen
+        // The camera stops following upward at MaxNumber * 10 + 0.3, for example 5 gives 50.3.
+        // Infinite mode uses a limit that is never reached.
+        distMax = GameObject.FindGameObjectWithTag("Generation").GetComponent<HighScore>().MaxNumber * 10 + 0.3f; // Position/Höhe, wo Kameraangle aufhört zu folgen
+        if (Infinite)
+        {
+            distMax = 100000000;
+        }
+        Pos = transform.position; // Position, in der die Kamera sein soll
+
+    }
+
+    // Gucken welche Methode gebraucht wird
+    void FixedUpdate()
+    {
+            //"Marker"/"camDestination" bewegt sich zum Spieler
+            camDestination.transform.position = Vector3.Lerp(camDestination.transform.position, new Vector3(0, PlayerScript.Instance.transform.position.y + 1.7f, 0), Time.deltaTime * 2 + 0.1f);
+
+
+            //Wenn Spieler unter Bildschirms ist, kein Follow, andernfalls folgt Kamera Spieler nach unten und DistMax nicht erreicht ist
+            if (this.transform.position.y < camDestination.transform.position.y && transform.position.y < distMax)
+            {
+                this.transform.position = Vector3.Lerp(this.transform.position, new Vector3(this.transform.position.x, camDestination.transform.position.y, this.transform.position.z), 0.1f + Time.deltaTime * 5);
+
+            }
+            else if (PlayerScript.Instance.transform.position.y < cam.ViewportToWorldPoint(new Vector3(0, 0.1f, 0)).y && follow2 == false)
+            {
+                //Wenn Ball nach unten weggeschleudert wird, folgt Kamera dem Spieler
+                follow2 = true;
+                StartCoroutine(FollowBallDown(0));
+            }
+    }
+    
+
+
+    /// <summary>
+    /// Re-runs each physics step, easing down 8% toward the player, until the camera is below the
+    /// player, the player falls, or the player aims again.
+    /// </summary>
+    IEnumerator FollowBallDown(float dist)
+    {
+        if (transform.position.y >= PlayerScript.Instance.transform.position.y + dist && !PlayerScript.Instance.fall)// Falls Spieler nicht mehr im Bild ist
+        {
+            transform.position = Vector3.Lerp(transform.position, new Vector3(transform.position.x, PlayerScript.Instance.transform.position.y + dist, transform.position.z), 0.08f);
+            yield return new WaitForFixedUpdate();
+            if (PlayerScript.Instance.aiming == true)//Wenn Spieler sich wieder bewegt, kein Follow
+            {
+                follow2 = false;
+                yield break;
+            }
+            else
+            {
+                StartCoroutine(FollowBallDown(dist));
+            }
+        }
+        else
+        {
+            follow2 = false;
+        }
+    }
+
+    // Aufrufen des "ScreenShake" Schuttelns
+    public void StartScreenShake(float a, float b)
+    {
+        StartCoroutine(ScreenShake(a, b));
+    }
+    //"Shake" reset vor allem falls Spiel fertig ist und Kameraschütteln um ist
+    public void DeathShake()
+    {
+        StopCoroutine("ScreenShake");
+        shake = false;
+        camShake.gameObject.transform.localPosition = Vector3.zero;
+    }
+    // Screen Shake!
+    public IEnumerator ScreenShake(float duration, float magnitude)
+    {
+
+        // A shake that is already running blocks new ones, so overlapping blasts do not stack.
+        if (shake == false)
+        {
+            shake = true;
+       
+                GameObject mainCam = camShake.gameObject; //Hier camShake, die Kamera von der das Schuttelungen ausgehen...dabei wird das Hauptcam nicht geschüttelt
+
+                float elapsed = 0.0f;
+
+
+                Vector3 originalCamPos = mainCam.transform.localPosition; //Gucken wann die Schütteln starten soll
+
+                // The loop ends early while paused, since deltaTime would not advance.
+                while (elapsed < duration && Time.timeScale != 0)
+                {
+
+                    elapsed += Time.deltaTime;
+
+                    float percentComplete = elapsed / duration;
+                    // Full strength for the first 75% of the duration, then fading linearly to 0.
+                    // For example, at 87.5% the strength is 0.5.
+                    float damper = 1.0f - Mathf.Clamp(4.0f * percentComplete - 3.0f, 0.0f, 1.0f);
+
+                    // Berechnung wie Stark der Schuttelung soll, ohne Unendlich zu schuttelung...
+
+
+                    float x = Random.value * 2.0f - 1.0f;
+                    float y = Random.value * 2.0f - 1.0f;
+                    x *= magnitude * damper;
+                    y *= magnitude * damper;
+
+                    mainCam.transform.localPosition = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+
+                    yield return null;
+                }
+                yield return new WaitForSeconds(0.3f);
+
+                // Resets to zero, not to the original position, so the shake camera is expected to
+                // sit on the parent.
+                mainCam.transform.localPosition = Vector3.zero;
+
+                shake = false;
+           
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+//Script that duplicates the GameObjects under every block
+public class CreateDuplicateChildren : MonoBehaviour
+{
+    public List<GameObject> list;
+
+    private void OnEnable()
+    {
+        for(int i = 0; i < list.Count; i++)
+        {
+            for(int j = 0; j < 3; j++)
+            {
+                GameObject stem = list[i];
+                // The source is disabled while copying so the copies start inactive, then
+                // re-enabled.
+                stem.SetActive(false);
+                GameObject child = Instantiate(stem, transform);
+                child.name = list[i].name;
+                stem.SetActive(true);
+            }
+        }
+        
+    }
+}
