@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine.Analytics;
 using Facebook.Unity;
 using UnityEngine.UI;
-using Facebook.MiniJSON;
 
 public class LevelGacha : MonoBehaviour
 {

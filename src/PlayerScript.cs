@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using TMPro;
 using UnityEngine.Analytics;
-using Cameras;
-using Spine.Unity;
 using UnityEngine.UI;
 
 public class PlayerScript : MonoBehaviour

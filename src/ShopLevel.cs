@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 
 /// <summary>
 /// This is the shop panel. It buys chests through Purchaser or plays a rewarded ad.

@@ -1,4 +1,3 @@
-using Stores;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

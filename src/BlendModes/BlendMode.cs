@@ -1,0 +1,7 @@
+namespace BlendModes
+{
+  public enum BlendMode
+  {
+    Normal
+  }
+}

@@ -1,0 +1,8 @@
+namespace BlendModes
+{
+  public enum ObjectType
+  {
+    MeshDefault,
+    ParticleDefault
+  }
+}
