@@ -105,7 +105,7 @@ public class AudioAmbiance : MonoBehaviour
                 audi.clip = dungeonMusic[musicNumb];
                 audi.loop = true;
                 audi.Play();
-                tower = 0;
+                tower = PlayerPrefs.GetInt("Tower");
             }
             else
             {

@@ -74,13 +74,13 @@ public class BlockScript : MonoBehaviour
                 GameObject bg = Instantiate(background, transform.position, Quaternion.identity);
                 bg.GetComponent<RandomBackground>().rdm = rdm;
                 // Copies are mirrored when the block's root is flipped.
-                if (bg.transform.root.lossyScale.x == -1)
+                if (transform.root.lossyScale.x < 0)
                 {
                     bg.transform.localScale = new Vector3(-1, 1, 1);
                 }
                 GameObject bg2 = Instantiate(background, transform.position, Quaternion.identity);
                 bg2.GetComponent<RandomBackground>().rdm = rdm;
-                if (bg.transform.root.lossyScale.x == -1)
+                if (transform.root.lossyScale.x < 0)
                 {
                     bg2.transform.localScale = new Vector3(-1, 1, 1);
                     bg.transform.localScale = new Vector3(-1, 1, 1);

@@ -229,6 +229,10 @@ public class Cactus : MonoBehaviour
             bombwait = bombwaitstart;
             //Health zurück setzen
             health = healthStart;
+            if (healthScript != null)
+            {
+                healthScript.ResetHearts();
+            }
             //Objekt auf aktivierungs position setzen
             transform.localPosition = Vector3.zero;
             //Fall Geschwindigkeit  0
@@ -660,8 +664,12 @@ public class Cactus : MonoBehaviour
     //Wenn bombe am explodieren ist
     IEnumerator BlowUp()
     {
-            // Counted when the fuse starts, so a bomb that is caught by Fall still counts.
-            scoreScript.BombBroken++;
+            // Counted when the fuse first starts, so a bomb that is caught by Fall still counts and a
+            // squish restarting a lit fuse does not count it again.
+            if (!blowing)
+            {
+                scoreScript.BombBroken++;
+            }
             //Bomben-Radius aktivieren
             range.SetActive(true);
             //blowing wird benutzt damit der Schaden nicht von selbst aufhoert

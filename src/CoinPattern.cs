@@ -24,7 +24,7 @@ public class CoinPattern : MonoBehaviour
             CoinsCluster.Add(this.transform.GetChild(i).gameObject);
         }
 
-        // Int Random.Range excludes 2, giving 0 or 1 coins.
+        // Int Random.Range excludes 3, giving 0 to 2 coins.
         numberOfCoins = Random.Range(0, 3);
 
 

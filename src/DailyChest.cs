@@ -169,8 +169,8 @@ public class DailyChest : MonoBehaviour
     void SetChestLimit()
     {
         int j;
-        // IsQuestHard is raised by one on every opened chest and cleared when a cooldown starts,
-        // so the value 4 marks the fourth chest in a streak.
+        // IsQuestHard is raised by one on every opened chest and cleared when the hard chest
+        // opens, so the value 4 marks the fourth chest in a streak.
         if (PlayerPrefs.GetInt("IsQuestHard", 0) == 4 && data.numberOfQuestCompleted > 4)
         {
             j = 2;
@@ -313,10 +313,6 @@ public class DailyChest : MonoBehaviour
                 data.numberOfQuest = 15;
             }
 
-            if (PlayerPrefs.GetInt("IsQuestHard", 0) == 4)
-            {
-                PlayerPrefs.SetInt("IsQuestHard", 0);
-            }
             // Clearing the counter here is what stops the next SetChestLimit call from starting
             // another cooldown.
             data.CurrentQuestCounter = 0;
@@ -732,6 +728,10 @@ public class DailyChest : MonoBehaviour
         {
             moneyGot = prices02[UnityEngine.Random.Range(0, prices02.Count)];
         }
+        if (PlayerPrefs.GetInt("IsQuestHard", 0) >= 4)
+        {
+            PlayerPrefs.SetInt("IsQuestHard", 0);
+        }
         if (data.numberOfQuestCompleted < 1)
         {
             moneyGot = 1000;
@@ -745,8 +745,8 @@ public class DailyChest : MonoBehaviour
 
         data.completedOneQuest = true;
 
-        // Raised before SetChestLimit runs below, so the fourth chest turns into the hard tier and
-        // the cooldown branch can clear it.
+        // Raised before SetChestLimit runs below, so the quest after the fourth chest takes the
+        // hard tier; the hard chest itself was cleared above once its prize was chosen.
         PlayerPrefs.SetInt("IsQuestHard", PlayerPrefs.GetInt("IsQuestHard", 0) + 1);
 
         data.Save();

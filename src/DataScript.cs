@@ -383,18 +383,19 @@ public class DataScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Grows CharactersUnlocked to 38 and WeaponUnlocked to 36, one entry per frame, so older saves
-    /// with shorter lists get false for the new slots. Existing entries are never removed.
+    /// Grows CharactersUnlocked and WeaponUnlocked to 39 entries (slots 0-38, the secret items
+    /// included), so older saves with shorter lists get false for the new slots. Existing entries
+    /// are never removed.
     /// </summary>
     private IEnumerator SetNumberOfChara()
     {
-        if (this.CharactersUnlocked.Count < 38)
+        if (this.CharactersUnlocked.Count < 39)
         {
             this.CharactersUnlocked.Add(false);
             StartCoroutine(SetNumberOfChara());
             yield break;
         }
-        if (this.WeaponUnlocked.Count < 36)
+        if (this.WeaponUnlocked.Count < 39)
         {
             this.WeaponUnlocked.Add(false);
             StartCoroutine(SetNumberOfChara());

@@ -199,6 +199,7 @@ public class EndLevel : MonoBehaviour
         // The level number goes up before it is reported and saved, so the event carries the level
         // being entered.
         data.level += 1;
+        PlayerPrefs.SetInt("Level", PlayerPrefs.GetInt("Level") + 1);
         data.CurrentScore = highscoreScript.scoreDisplay;
         SendLevelCompleted(data.level);
         data.Save(); 

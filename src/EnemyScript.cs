@@ -41,6 +41,7 @@ public class EnemyScript : MonoBehaviour
     GameObject proj;
     public GameObject projectileList;
     RaycastHit2D hitWand;
+    Coroutine volley;
 
     //MentalMonkey
 
@@ -246,7 +247,7 @@ public class EnemyScript : MonoBehaviour
             }
             if (throwConstant)
             {
-                StartCoroutine(ThrowConstant(timeThrow));
+                volley = StartCoroutine(ThrowConstant(timeThrow));
             }
         }
         if (Bomb)
@@ -347,6 +348,7 @@ public class EnemyScript : MonoBehaviour
             // on death.
             transform.localPosition = Vector3.zero;
             health = healthStart;
+            healthScript.ResetHearts();
             fall = false;
             dead = false;
             squish = false;
@@ -366,7 +368,7 @@ public class EnemyScript : MonoBehaviour
                 }
                 if (throwConstant)
                 {
-                    StartCoroutine(ThrowConstant(timeThrow));
+                    volley = StartCoroutine(ThrowConstant(timeThrow));
                 }
             }
             if (Throw)
@@ -692,7 +694,7 @@ public class EnemyScript : MonoBehaviour
             if (coll.transform.GetComponent<PlayerScript>().sword)
             {
                 StopCoroutine("Attackin");
-                StopCoroutine("ThrowConstant");
+                StopVolley();
                 attack = false;
                 anim.SetBool("Attack", false);
                 attack = false;
@@ -722,7 +724,7 @@ public class EnemyScript : MonoBehaviour
             {
                 PlaySound(audi02, bounce, Random.Range(0.7f, 1f), 0.2f);
                 StopCoroutine("Attackin");
-                StopCoroutine("ThrowConstant");
+                StopVolley();
                 attack = false;
                 anim.SetBool("Attack", false);
                 attack = false;
@@ -745,7 +747,7 @@ public class EnemyScript : MonoBehaviour
             {
                 PlaySound(audi02, bounce, Random.Range(0.7f, 1f), 0.2f);
                 StopCoroutine("Attackin");
-                StopCoroutine("ThrowConstant");
+                StopVolley();
                 attack = false;
                 anim.SetBool("Attack", false);
                 attack = false;
@@ -763,6 +765,18 @@ public class EnemyScript : MonoBehaviour
         {
             PlaySound(audi02, bounce, Random.Range(0.7f, 1f), 0.2f);
         }
+    }
+
+    /// <summary>
+    /// Ends the running volley chain; its wands resume rotating as the chain would have let them.
+    /// </summary>
+    void StopVolley()
+    {
+        if (volley != null)
+        {
+            StopCoroutine(volley);
+        }
+        rotate = rotateStart;
     }
 
     //Throw
@@ -863,7 +877,7 @@ public class EnemyScript : MonoBehaviour
             yield return new WaitForSeconds(x);
             if (!stunned)
             {
-                StartCoroutine(ThrowConstant(x));
+                volley = StartCoroutine(ThrowConstant(x));
             }
         }
     }
@@ -1036,7 +1050,7 @@ public class EnemyScript : MonoBehaviour
                 if (throwConstant)
                 {
                     yield return new WaitForSeconds(timeThrow);
-                    StartCoroutine(ThrowConstant(timeThrow));
+                    volley = StartCoroutine(ThrowConstant(timeThrow));
                 }
             }
         }

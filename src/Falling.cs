@@ -43,9 +43,7 @@ void OnTriggerEnter2D(Collider2D coll) {
 	// "done" keeps the fall from firing twice. Only the second sensor to touch starts it.
 	if(other.GetComponent<Falling>().touching && !done) {
 	if(coll.transform.tag == "Hole" || coll.transform.tag == "HolePit") {
-		if(coll.transform.tag == "HolePit") {
-			pit = true;
-		}
+		pit = coll.transform.tag == "HolePit";
 		// Falling runs before hole is assigned, and followBall only reads hole from the next
 		// FixedUpdate on.
 		transform.parent.GetComponent<followBall>().Falling(pit);

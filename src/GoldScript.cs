@@ -68,6 +68,7 @@ public class GoldScript : MonoBehaviour
 			chaseDistance = 1.7f;
         }
 		chaseSpeed = 0.3f;
+		chase = false;
 		hole = false;
 		got = false;
 

@@ -43,6 +43,8 @@ public class HighScore : MonoBehaviour
     int ScoreFloor;
 
     int medalMinus;
+    // OverGame calls SetQuestScore several times per end: the stored totals are carried on the first call only.
+    bool carried;
 
     public void SetQuestScore(bool dataSend)
     {
@@ -94,7 +96,7 @@ public class HighScore : MonoBehaviour
         }
         else if (data.QuestSelected == 9)
         {
-            CoinsCollected += PlayerPrefs.GetInt("PreviousCoins",0);
+            if (!carried) CoinsCollected += PlayerPrefs.GetInt("PreviousCoins",0);
             QuestScore = CoinsCollected;
         }
         else if (data.QuestSelected == 10)
@@ -113,13 +115,14 @@ public class HighScore : MonoBehaviour
         }
         else if (data.QuestSelected == 13)
         {
-            BombBroken += PlayerPrefs.GetInt("PreviousBombs", 0);
+            if (!carried) BombBroken += PlayerPrefs.GetInt("PreviousBombs", 0);
             QuestScore = BombBroken;
         }
         else if (data.QuestSelected == 14)
         {
             QuestScore = EnemiesFall;
         }
+        carried = true;
 
         if (dataSend == true)
         {

@@ -356,6 +356,7 @@ public class LevelGacha : MonoBehaviour
 
 					if (Noduplicate.Count == 0)
 					{
+						CharaOrWeapon = 1;
 						rdm = Random.Range(0, CharactersCommon.Count);
 						allNum = CharactersCommon[rdm];
 						chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = CommonColor;
@@ -406,6 +407,7 @@ public class LevelGacha : MonoBehaviour
 
 					if (Noduplicate.Count == 0)
 					{
+						CharaOrWeapon = 1;
 						rdm = Random.Range(0, CharactersEpic.Count);
 						allNum = CharactersEpic[rdm];
 						chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = EpicColor;
@@ -499,9 +501,10 @@ public class LevelGacha : MonoBehaviour
 
 					if (Noduplicate.Count == 0)
 					{
-						rdm = Random.Range(0, WeaponsEpic.Count);
-						allNum = CharactersEpic[rdm];
-						chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = EpicColor;
+						CharaOrWeapon = 0;
+						rdm = Random.Range(0, WeaponsCommon.Count);
+						allNum = WeaponsCommon[rdm];
+						chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = CommonColor;
 
 					}
 					else
@@ -548,8 +551,9 @@ public class LevelGacha : MonoBehaviour
 
 					if (Noduplicate.Count == 0)
 					{
+						CharaOrWeapon = 0;
 						rdm = Random.Range(0, WeaponsEpic.Count);
-						allNum = CharactersEpic[rdm];
+						allNum = WeaponsEpic[rdm];
 						chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = EpicColor;
 
 					}

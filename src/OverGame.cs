@@ -383,7 +383,7 @@ public class OverGame : MonoBehaviour
         {
             completedBanner.SetActive(true);
             bestAnim.transform.parent.gameObject.SetActive(false);
-            PlayerPrefs.SetInt("PreviousDistance", highscore.distance);
+            PlayerPrefs.SetInt("PreviousDistance", highscore.MetersTraveled);
             PlayerPrefs.SetInt("PreviousCoins", highscore.CoinsCollected);
             PlayerPrefs.SetInt("PreviousEnemies", highscore.EnemyDefeated);
             PlayerPrefs.SetInt("PreviousPots", highscore.PotsDestroyed);

@@ -84,6 +84,22 @@ public class SelectTower : MonoBehaviour
         yield return new WaitForSeconds(0.1f);
     }
 
+    /// <summary>
+    /// Eases the z rotation a fifth of the way toward angle each frame (both read in -180..180)
+    /// and wraps the towers, so FixAngle's wait ends.
+    /// </summary>
+    void Update()
+    {
+        float eAngle = transform.eulerAngles.z;
+        if (eAngle > 180)
+        {
+            eAngle = eAngle - 360;
+        }
+        float target = angle > 180 ? angle - 360 : angle;
+        transform.eulerAngles = new Vector3(0, 0, Mathf.Lerp(eAngle, target, 0.2f));
+        InfiniteTowers();
+    }
+
     void InfiniteTowers()
     {
         for (int i = 0; i < transform.childCount; i++)

@@ -192,6 +192,7 @@ public class SetSettings : MonoBehaviour
     {
         DataScript gameManager = GameObject.FindGameObjectWithTag("gameData").GetComponent<DataScript>();
         gameManager.DeleteSave();
+        StartCoroutine(WaitAndLeave());
     }
 
     IEnumerator WaitAndLeave()

@@ -27,12 +27,9 @@ public class ShopLevel : MonoBehaviour
     private void OnEnable()
     {
         // Prices are refreshed every time the panel is shown. If no rewarded video is ready, the
-        // ad controls are dimmed to half alpha and made non-interactive.
+        // ad controls are dimmed to half alpha and made non-interactive, otherwise restored.
         Purchaser.Instance.GetRealPrize(PriceList);
-        if (!IronSource.Agent.isRewardedVideoAvailable())
-        {
-            SetAdShopButtonInactive();
-        }
+        SetAdShopButtons(IronSource.Agent.isRewardedVideoAvailable());
     }
 
     public void BuyChest(int chest)
@@ -54,20 +51,21 @@ public class ShopLevel : MonoBehaviour
         adScript.PlayRewardedVideo(5);
     }
 
-    void SetAdShopButtonInactive()
+    void SetAdShopButtons(bool ready)
     {
+        Color color = new Color(1, 1, 1, ready ? 1 : 0.5f);
         for (int i = 0; i < buttons.Count; i++)
         {
-            buttons[i].interactable = false;
-            buttons[i].image.color = new Color(1, 1, 1, 0.5f);
+            buttons[i].interactable = ready;
+            buttons[i].image.color = color;
         }
         for (int i = 0; i < sprites.Count; i++)
         {
-            sprites[i].color = new Color(1, 1, 1, 0.5f);
+            sprites[i].color = color;
         }
         for (int i = 0; i < texts.Count; i++)
         {
-            texts[i].color = new Color(1, 1, 1, 0.5f);
+            texts[i].color = color;
         }
     }
 }

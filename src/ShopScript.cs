@@ -535,6 +535,8 @@ public class ShopScript : MonoBehaviour
             }
 
             RewardQuantity = data.ListOfDailyRewards[limit];
+            PriceType = 2;
+            RewardType = 0;
         }
 
         OpenChest();
@@ -817,6 +819,7 @@ public class ShopScript : MonoBehaviour
 
                     if (Noduplicate.Count == 0) // Sans doublon dans PlayerData mais avec doublons dans CharactersCommon
                     {
+                        CharaOrWeapon = 1;
                         rdm = UnityEngine.Random.Range(0, CharactersCommon.Count);
                         allNum = CharactersCommon[rdm];
                         chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = CommonColor;
@@ -867,6 +870,7 @@ public class ShopScript : MonoBehaviour
 
                     if (Noduplicate.Count == 0) // Sans doublon dans PlayerData mais avec doublons dans CharactersEpic
                     {
+                        CharaOrWeapon = 1;
                         rdm = UnityEngine.Random.Range(0, CharactersEpic.Count);
                         allNum = CharactersEpic[rdm];
                         chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = EpicColor;
@@ -961,9 +965,10 @@ public class ShopScript : MonoBehaviour
 
                     if (Noduplicate.Count == 0)
                     {
-                        rdm = UnityEngine.Random.Range(0, WeaponsEpic.Count);
-                        allNum = CharactersEpic[rdm];
-                        chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = EpicColor;
+                        CharaOrWeapon = 0;
+                        rdm = UnityEngine.Random.Range(0, WeaponsCommon.Count);
+                        allNum = WeaponsCommon[rdm];
+                        chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = CommonColor;
                     }
                     else
                     {
@@ -1012,8 +1017,9 @@ public class ShopScript : MonoBehaviour
 
                     if (Noduplicate.Count == 0)
                     {
+                        CharaOrWeapon = 0;
                         rdm = UnityEngine.Random.Range(0, WeaponsEpic.Count);
-                        allNum = CharactersEpic[rdm];
+                        allNum = WeaponsEpic[rdm];
                         chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = EpicColor;
                     }
                     else
@@ -1025,7 +1031,7 @@ public class ShopScript : MonoBehaviour
                 else
                 {
                     rdm = UnityEngine.Random.Range(0, WeaponsEpic.Count);
-                    allNum = CharactersEpic[rdm];
+                    allNum = WeaponsEpic[rdm];
                     chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = EpicColor;
                 }
             }

@@ -157,10 +157,12 @@ public class Startgame : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite the name, numberFloors is not used; this resets Health and Level to 0 for a new run.
+    /// Stores the tower's floor count and resets Health, Level and the run's continue for a new run.
     /// </summary>
     public void SetNumberOfFloors(int numberFloors)
     {
+        PlayerPrefs.SetInt("NumberFloors", numberFloors);
+        PlayerPrefs.SetInt("Continue", 0);
         PlayerPrefs.SetInt("Health", 0);
         PlayerPrefs.SetInt("Level", 0);
         selectchara.StopShowRandoChara();

@@ -169,7 +169,7 @@ public class TowerMap : MonoBehaviour
             {
                 floorNumber = 20;
             }
-            else if (numberFloors > 8 && lvl == pallier)
+            else if (numberFloors > 8 && lvl == pallier && lvl >= 8)
             {
                 // The extra 8 floors cover the previous block the view is still on before
                 // MoveDown.

@@ -160,6 +160,8 @@ namespace UnityEngine
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
 
+            // What was destroyed between frames (by the host, or in Awake during a load) is gone before any Start.
+            FlushDestroys();
             RunStarts();
             fixedAccumulator += Time.deltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
@@ -204,6 +206,7 @@ namespace UnityEngine
                 pendingLoads.Remove(load);
                 LoadNow(load.scene);
                 if (load.op != null) { load.op.progress = 1f; load.op.isDone = true; }
+                FlushDestroys();
             }
             Input.EndFrame();
             PlayerPrefs.Flush();

@@ -30,13 +30,17 @@ public abstract class GameTest
     /// <summary>The save object, tagged gameData, with the 39 unlock slots a scene gives it (first character and weapon owned).</summary>
     protected static DataScript GameData(int gold = 0)
     {
-        DataScript data = Add<DataScript>("GameData", "gameData");
-        for (int i = 0; i < 39; i++)
+        DataScript data = null;
+        Host.Build(() =>
         {
-            data.CharactersUnlocked.Add(i == 0);
-            data.WeaponUnlocked.Add(i == 0);
-        }
-        data.EarnGold(gold);
+            data = Add<DataScript>("GameData", "gameData");
+            for (int i = 0; i < 39; i++)
+            {
+                data.CharactersUnlocked.Add(i == 0);
+                data.WeaponUnlocked.Add(i == 0);
+            }
+            data.EarnGold(gold);
+        });
         return data;
     }
 
