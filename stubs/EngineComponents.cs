@@ -10,8 +10,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly HashSet<string> keywords = new HashSet<string>();
-        public Shader shader { get; }
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
         public void SetFloat(string name, float value) => floats[name] = value;
@@ -40,7 +39,6 @@ namespace UnityEngine
             if (index >= positions.Length) Array.Resize(ref positions, index + 1);
             positions[index] = position;
         }
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public class Animator : Behaviour
@@ -97,7 +95,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
 
         /// <summary>Half extents of the shape's bounding box in world units.</summary>
         internal virtual Vector2 HalfExtents => Scaled(0.5f, 0.5f);
@@ -106,7 +103,7 @@ namespace UnityEngine
             Vector3 s = transform.lossyScale;
             return new Vector2(Math.Abs(hx * s.x), Math.Abs(hy * s.y));
         }
-        internal Vector2 Center => (Vector2)transform.position + offset;
+        internal Vector2 Center => transform.position;
         internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy;
 
         public bool IsTouchingLayers(int layerMask)
@@ -140,7 +137,6 @@ namespace UnityEngine
         public Collider2D collider { get; }
         public GameObject gameObject { get; }
         public Transform transform => gameObject.transform;
-        public Rigidbody2D rigidbody => gameObject.GetComponent<Rigidbody2D>();
         public Collision2D(GameObject other) { gameObject = other; collider = other.GetComponent<Collider2D>(); }
     }
 
@@ -214,7 +210,6 @@ namespace UnityEngine
             }
             return best;
         }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => Raycast(origin, direction, distance, ~0);
 
         static bool Slab(float o, float d, float min, float max, ref float tMin, ref float tMax)
         {

@@ -87,7 +87,6 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component => (T)Engine.AddComponent(this, typeof(T));
-        public Component AddComponent(Type type) => Engine.AddComponent(this, type);
 
         public static GameObject FindGameObjectWithTag(string tag)
         {
@@ -160,7 +159,6 @@ namespace UnityEngine
             set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
         public Vector3 TransformPoint(Vector3 p)
@@ -192,7 +190,6 @@ namespace UnityEngine
                 if (awoken && !destroyed && gameObject.activeInHierarchy) Engine.SetLive(this, value);
             }
         }
-        public bool isActiveAndEnabled => enabledFlag && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

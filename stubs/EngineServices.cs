@@ -39,7 +39,6 @@ namespace UnityEngine
     {
         public Vector2 position { get; internal set; }
         public TouchPhase phase { get; internal set; }
-        public int fingerId => 0;
     }
 
     /// <summary>One finger, mirrored as the left mouse button, and keys pressed for one frame; the host sets them.</summary>
@@ -105,11 +104,8 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out JsonElement v) && v.TryGetInt32(out int i) ? i : defaultValue;
         public static float GetFloat(string key) => GetFloat(key, 0);
         public static float GetFloat(string key, float defaultValue) => Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void SetInt(string key, int value) { Values[key] = JsonSerializer.SerializeToElement(value); dirty = true; }
         public static void SetFloat(string key, float value) { Values[key] = JsonSerializer.SerializeToElement(value); dirty = true; }
-        public static void SetString(string key, string value) { Values[key] = JsonSerializer.SerializeToElement(value); dirty = true; }
         public static void DeleteAll() { Values.Clear(); dirty = true; }
         public static void Save() { dirty = true; Flush(); }
 
@@ -135,7 +131,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Host.Log.Add(message?.ToString()); if (Host.Echo) Console.WriteLine(message); }
-        public static void LogWarning(object message) => Log("Warning: " + message);
         public static void LogError(object message) => Log("Error: " + message);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
