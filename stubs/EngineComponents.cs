@@ -20,7 +20,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public Material material { get; set; }
+        Material shared;
+        /// <summary>Every renderer has a material: a plain one until the scene or a script sets another.</summary>
+        public Material material { get => shared ?? (shared = new Material(null)); set => shared = value; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
     }
