@@ -2,8 +2,9 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Leaves the score screen and starts the tower again from the bottom floor by reloading the
-/// scene.
+/// Leaves the score screen by reloading the scene: after a completed floor the reload builds the
+/// next floor, otherwise the tower starts again from the bottom floor. BackToMenu leaves for the
+/// menu instead.
 /// </summary>
 public class reset : MonoBehaviour
 {
@@ -19,10 +20,14 @@ public class reset : MonoBehaviour
 
     public void BackToBottom()
     {
-        // The same values as a new run (Startgame.SetNumberOfFloors), and the continue offer
-        // comes back.
-        PlayerPrefs.SetInt("Health", 0);
-        PlayerPrefs.SetInt("Level", 0);
+        // A completed floor keeps Level, Health and the carried score (EndLevel, OverGame);
+        // otherwise the same values as a new run (Startgame.SetNumberOfFloors). Either way the
+        // continue offer comes back.
+        if (!GameObject.FindGameObjectWithTag("GameOver").GetComponent<OverGame>().levelCompleted)
+        {
+            PlayerPrefs.SetInt("Health", 0);
+            PlayerPrefs.SetInt("Level", 0);
+        }
         PlayerPrefs.SetInt("Continue", 0);
         data.Save();
 
@@ -36,5 +41,16 @@ public class reset : MonoBehaviour
         }
 
         SceneManager.LoadScene(SceneManager.GetActiveScene().name);
+    }
+
+    /// <summary>
+    /// Score screen button: loads the menu on the given screen (MenuCamera reads data.goToShop;
+    /// 100 is the shop with the first-chest board). The next run starts through Startgame.
+    /// </summary>
+    public void BackToMenu(int screen)
+    {
+        data.goToShop = screen;
+        data.Save();
+        SceneManager.LoadScene("SettingsMenu");
     }
 }

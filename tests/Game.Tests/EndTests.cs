@@ -242,6 +242,18 @@ public class EndTests : GameTest
         return chest;
     }
 
+    /// <summary>Escape on the score screen (the first may only end the countdown); true once the old score screen is gone with the reload.</summary>
+    static bool LeaveWithEscape(OverGame old)
+    {
+        for (int i = 0; i < 2 && old != null; i++)
+        {
+            Host.Key(KeyCode.Escape);
+            Host.Step();
+            Host.Step();
+        }
+        return old == null;
+    }
+
     static string Reported(string file)
     {
         string path = Path.Combine(Application.persistentDataPath, file);
@@ -509,15 +521,7 @@ public class EndTests : GameTest
         Host.Run(2);
         Die(l);
         Assert.True(Host.RunUntil(() => l.scorePanel.activeSelf, 2));
-        OverGame old = l.over;
-
-        for (int i = 0; i < 2 && old != null; i++)
-        {
-            Host.Key(KeyCode.Escape);
-            Host.Step();
-            Host.Step();
-        }
-        Assert.True(old == null);
+        Assert.True(LeaveWithEscape(l.over));
         Assert.True(l.over != null);
         Assert.Equal(0, PlayerPrefs.GetInt("Level"));
         Assert.Equal(0, PlayerPrefs.GetInt("Health"));
@@ -528,6 +532,29 @@ public class EndTests : GameTest
         Die(l);
         Host.Run(1.1f);
         Assert.True(l.continuePanel.activeSelf);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void EscapeAfterACompletedFloorBuildsTheNextFloorWithTheCarriedHealthAndScore()
+    {
+        DataScript data = Data();
+        data.CurrentScore = 40;
+        PlayerPrefs.SetInt("Health", 3);
+        Level l = Play(infinite: false);
+        EndLevel chest = FloorChest(out _);
+        Host.Collide(l.player.gameObject, chest.gameObject);
+        Host.Run(1.2f);
+        Host.Tap(Centre);
+        Assert.True(Host.RunUntil(() => l.scorePanel.activeSelf, 3));
+        int score = data.CurrentScore;
+        Assert.True(score >= 40);
+
+        Assert.True(LeaveWithEscape(l.over));
+        Host.Run(1.5f);
+        Assert.Equal(1, PlayerPrefs.GetInt("Level"));
+        Assert.Equal(3, l.player.health);
+        Assert.Equal(score, l.hs.pointScore);
         Assert.Empty(Host.Errors);
     }
 

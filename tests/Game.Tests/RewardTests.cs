@@ -342,7 +342,7 @@ public class RewardTests : GameTest
         var s = new Shop();
         s.data = Boot();
         s.data.EarnGold(2000);
-        Host.Build(() =>
+        Host.SceneBuilders["SettingsMenu"] = () =>
         {
             s.data.ListOfDailyRewards = new List<int> { 50, 100, 150, 200, 250, 300 };
             save(s.data);
@@ -357,6 +357,12 @@ public class RewardTests : GameTest
             menu.ScreenLeftpos = Make("Left");
             menu.ScreenLeftpos.transform.position = s.cam.transform.position;
             menu.SelectChara = Make("SelectChara");
+            menu.SelectShop = Make("SelectShop");
+            menu.ScreenPosList = new List<GameObject> { menu.ScreenLeftpos, Make("ShopScreen") };
+            menu.ScreenPosList[1].transform.position = new Vector3(20, 0, -10);
+            menu.settingsScreen = Inactive("Settings");
+            menu.tutoTriangle = Inactive("TutoTriangle");
+            menu.tutoGradient = Inactive("TutoGradient");
 
             ShopScript shop = s.shop = menu.shopScript = Add<ShopScript>("Shop");
             shop.advertScript = Add<AdvertScript>("Advert", "AdvertScript");
@@ -401,7 +407,8 @@ public class RewardTests : GameTest
             shop.RewardTextChest = Add<Text>("RewardChest");
             shop.AdsTokens = new List<GameObject>();
             shop.buttonTuto = new List<Button>();
-        });
+        };
+        Host.LoadScene("SettingsMenu");
         return s;
     }
 
@@ -482,6 +489,35 @@ public class RewardTests : GameTest
         Host.Run(0.1f);
         Assert.Equal(2300, s.data.Gold);
         Assert.Equal(8, s.data.numberOfDailyRewardGot);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void ScoreScreenLeavesForTheMenuScreenItNamesAndOneHundredOpensTheFirstChestBoard()
+    {
+        Shop s = ShopScene(d => { });
+        reset leave = null;
+        Host.SceneBuilders["Dungeon"] = () =>
+        {
+            Make("EventSystem", "EventSystem");
+            leave = Add<reset>("Reset", "Respawn");
+        };
+        foreach (int screen in new[] { 1, 100 })
+        {
+            Host.LoadScene("Dungeon");
+            Host.Step();
+            Assert.True(Host.Click(() => leave.BackToMenu(screen)));
+            Host.Step();
+            Assert.Equal("SettingsMenu", SceneManager.GetActiveScene().name);
+            Host.Run(0.1f);
+            MenuCamera menu = s.cam.GetComponent<MenuCamera>();
+            Assert.Equal(menu.ScreenPosList[1].transform.position, menu.destination);
+            Assert.Equal(0, s.data.goToShop);
+            Assert.Equal(screen == 100, s.shop.board.activeSelf);
+            Assert.Equal(screen == 100, menu.tutoTriangle.activeSelf);
+            if (screen == 1) Assert.Equal(menu.destination, s.cam.transform.position);
+        }
+        Assert.Equal(1000, s.shop.Price);
         Assert.Empty(Host.Errors);
     }
 
