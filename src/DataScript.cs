@@ -329,7 +329,7 @@ public class DataScript : MonoBehaviour
         // These counters reset on every launch, not only the first.
         PlayerPrefs.SetInt("Continue", 0);
         PlayerPrefs.SetInt("NumberTries", 0);
-        // If already authenticated, neither path below runs, so Load is not called here.
+        // Already signed in (a new save object after Delete all), the save loads at once.
         if (!PlayGamesPlatform.Instance.IsAuthenticated())
         {
             if (PlayerPrefs.GetInt("DoNotSignIn", 0) == 0)
@@ -354,6 +354,10 @@ public class DataScript : MonoBehaviour
             {
                 Load();
             }
+        }
+        else if (gameData == this)
+        {
+            Load();
         }
         // Pads the unlock lists before the counts are built.
         StartCoroutine(SetNumberOfChara());

@@ -198,6 +198,8 @@ public class SetSettings : MonoBehaviour
     IEnumerator WaitAndLeave()
     {
         yield return new WaitForSeconds(1f);
+        // The old save object goes too, so the splash scene's own one boots on the empty save.
+        Destroy(DataScript.gameData.gameObject);
         SceneManager.LoadScene("SplashScene");
     }
 }

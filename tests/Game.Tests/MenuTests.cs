@@ -355,12 +355,18 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void DeleteAllWipesTheSaveAndReturnsToTheSplash()
+    public void DeleteAllWipesTheSaveAndBootsThroughTheSplashToTheMenuOnAnEmptySave()
     {
-        bool splash = false;
         LoadMenu(BuildSettings);
-        Host.SceneBuilders["SplashScene"] = () => splash = true;
+        Host.SceneBuilders["SplashScene"] = () =>
+        {
+            DataScript fresh = GameData();
+            fresh.progressBarImg = Add<Image>("ProgressBar");
+            fresh.progresstxt = Add<Text>("ProgressText");
+        };
         Host.Step();
+        data.EarnGold(900);
+        data.CharactersUnlocked[5] = data.WeaponUnlocked[5] = true;
         data.Save();
         PlayerPrefs.SetInt("Tower", 3);
         Assert.True(File.Exists(Application.persistentDataPath + "/gameData.dat"));
@@ -369,7 +375,13 @@ public class MenuTests : GameTest
         Assert.False(File.Exists(Application.persistentDataPath + "/gameData.dat"));
         Assert.Equal(0, PlayerPrefs.GetInt("Tower"));
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "SplashScene", 2));
-        Assert.True(splash);
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "SettingsMenu", 10));
+        Host.Run(0.5f);
+        DataScript save = DataScript.gameData;
+        Assert.Equal(0, save.Gold);
+        Assert.Equal(0, save.CharactersUnlocked.LastIndexOf(true));
+        Assert.Equal(0, save.WeaponUnlocked.LastIndexOf(true));
+        Assert.False(File.Exists(Application.persistentDataPath + "/gameData.dat"));
         Assert.Empty(Host.Errors);
     }
 
