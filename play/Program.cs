@@ -18,6 +18,12 @@ public static class Program
             DataScript data = new GameObject("GameData") { tag = "gameData" }.AddComponent<DataScript>();
             data.progressBarImg = new GameObject("ProgressBar").AddComponent<Image>();
             data.progresstxt = new GameObject("ProgressText").AddComponent<Text>();
+            // The scene's 39 unlock slots, the first character and weapon owned: a save merges into them.
+            for (int i = 0; i < 39; i++)
+            {
+                data.CharactersUnlocked.Add(i == 0);
+                data.WeaponUnlocked.Add(i == 0);
+            }
             GameObject music = new GameObject("AudioAmbiance") { tag = "AudioAmbiance" };
             music.AddComponent<AudioSource>();
             AudioAmbiance ambiance = music.AddComponent<AudioAmbiance>();
@@ -31,7 +37,8 @@ public static class Program
         Host.Quit();
         DataScript gameData = DataScript.gameData;
         Console.WriteLine(menu ? "Boot finished: menu scene loaded." : "Boot did not reach the menu scene.");
-        Console.WriteLine("Language " + Language.CurrentLanguage() + ", gold " + gameData.Gold + ", save in " + Application.persistentDataPath);
+        Console.WriteLine("Language " + Language.CurrentLanguage() + ", gold " + gameData.Gold + ", characters " + gameData.CharactersUnlocked.FindAll(u => u).Count
+            + ", weapons " + gameData.WeaponUnlocked.FindAll(u => u).Count + ", save in " + Application.persistentDataPath);
         Environment.ExitCode = menu && Host.Errors.Count == 0 ? 0 : 1;
     }
 }
