@@ -8,13 +8,11 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly HashSet<string> keywords = new HashSet<string>();
         public Material(Shader shader) { }
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-        public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0;
+        public void SetFloat(string name, float value) { }
     }
 
     public class Renderer : Component
@@ -96,8 +94,6 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
-
         /// <summary>Half extents of the shape's bounding box in world units.</summary>
         internal virtual Vector2 HalfExtents => Scaled(0.5f, 0.5f);
         protected Vector2 Scaled(float hx, float hy)
@@ -171,7 +167,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
         public Transform transform => collider?.transform;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
@@ -208,7 +203,7 @@ namespace UnityEngine
                 bool hit = Slab(origin.x, dir.x, center.x - half.x, center.x + half.x, ref tMin, ref tMax)
                         && Slab(origin.y, dir.y, center.y - half.y, center.y + half.y, ref tMin, ref tMax);
                 if (hit && (!best || tMin < best.distance))
-                    best = new RaycastHit2D { collider = c, distance = tMin, point = origin + dir * tMin };
+                    best = new RaycastHit2D { collider = c, distance = tMin };
             }
             return best;
         }

@@ -209,11 +209,6 @@ namespace UnityEngine
                 if (c.owner == this && c.methodName == methodName) c.done = true;
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.coroutines)
-                if (c.owner == this) c.done = true;
-        }
     }
 
     public class YieldInstruction { }

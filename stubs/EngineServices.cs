@@ -130,7 +130,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Host.Log.Add(message?.ToString()); if (Host.Echo) Console.WriteLine(message); }
+        public static void Log(object message) { if (Host.Echo) Console.WriteLine(message); }
         public static void LogError(object message) => Log("Error: " + message);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
@@ -176,7 +176,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; }
-        public int buildIndex => Array.IndexOf(Engine.buildScenes, name);
         internal Scene(string name) { this.name = name; }
     }
 
@@ -186,7 +185,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() => new Scene(Engine.activeScene);
         public static void LoadScene(string sceneName) => Engine.QueueLoad(sceneName, null);
-        public static void LoadScene(int sceneBuildIndex) => Engine.QueueLoad(Engine.buildScenes[sceneBuildIndex], null);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
         {
             var op = new AsyncOperation();

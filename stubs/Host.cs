@@ -15,7 +15,6 @@ namespace UnityEngine
         public static string DataPath { get; private set; } = UserDataPath;
         /// <summary>What builds each scene's objects when it loads, by scene name.</summary>
         public static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
-        public static readonly List<string> Log = new List<string>();
         /// <summary>Exceptions thrown by scripts; the engine logs them and goes on, as the player does.</summary>
         public static readonly List<string> Errors = new List<string>();
         public static readonly List<string> OpenedUrls = new List<string>();
@@ -39,7 +38,6 @@ namespace UnityEngine
             Engine.Clear();
             SceneManager.ClearListeners();
             SceneBuilders.Clear();
-            Log.Clear();
             Errors.Clear();
             OpenedUrls.Clear();
             Input.Clear();

@@ -115,7 +115,7 @@ public class EndTests : GameTest
         l.player.traj = Make("Trajectory");
         sprite.AddComponent<followBall>().ball = p;
         l.hole = Make("Hole", "Hole");
-        foreach (GameObject go in new[] { l.footL, l.footR, l.hole }) go.AddComponent<BoxCollider2D>().isTrigger = true;
+        foreach (GameObject go in new[] { l.footL, l.footR, l.hole }) go.AddComponent<BoxCollider2D>();
         l.footL.AddComponent<Falling>().other = l.footR;
         l.footR.AddComponent<Falling>().other = l.footL;
 
