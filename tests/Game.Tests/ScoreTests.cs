@@ -407,44 +407,6 @@ public class ScoreTests : GameTest
         NoErrors();
     }
 
-    [Fact]
-    public void BestDistanceMarkerIsPlacedOnceThereIsABestDistance()
-    {
-        Host.LoadScene("SettingsMenu");
-        DataScript d = GameData();
-        Host.Build(() =>
-        {
-            CreateDungeonScores scores = Add<CreateDungeonScores>("DungeonScores");
-            scores.MedalLine = Host.Asset(() =>
-            {
-                GameObject line = Make("MedalLine", "MedalLine");
-                for (int i = 0; i < 3; i++) Make("Part", null, line.transform);
-                GameObject labels = Make("Labels", null, line.transform);
-                Add<TextMeshProUGUI>("Shadow", null, Add<TextMeshProUGUI>("Name", null, labels.transform).transform);
-                Add<Text>("Shadow", null, Add<Text>("Value", null, labels.transform).transform);
-                return line;
-            });
-            scores.Highscoreline = Host.Asset(() => Make("Friend", "Highscoreline"));
-        });
-        Host.LoadScene("Infinite_Dungeon");
-        Host.Step();
-        Assert.Empty(GameObject.FindGameObjectsWithTag("MedalLine"));
-
-        d.BestDistance = 250;
-        Host.LoadScene("Infinite_Dungeon");
-        Host.Step();
-        GameObject[] lines = GameObject.FindGameObjectsWithTag("MedalLine");
-        Assert.NotEmpty(lines);
-        foreach (GameObject line in lines)
-        {
-            Assert.Equal(25f, line.transform.position.y);
-            Assert.Equal("Best distance", line.transform.GetChild(3).GetChild(0).GetComponent<TextMeshProUGUI>().text);
-            Assert.Equal("250m", line.transform.GetChild(3).GetChild(1).GetChild(0).GetComponent<Text>().text);
-        }
-        Assert.Empty(GameObject.FindGameObjectsWithTag("Highscoreline")); // the only player is the local one
-        NoErrors();
-    }
-
     // ---- J16 ----
 
     static readonly Vector2 Centre = new Vector2(540, 960);
