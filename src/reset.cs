@@ -20,15 +20,14 @@ public class reset : MonoBehaviour
 
     public void BackToBottom()
     {
-        // A completed floor keeps Level, Health and the carried score (EndLevel, OverGame);
-        // otherwise the same values as a new run (Startgame.SetNumberOfFloors). Either way the
-        // continue offer comes back.
+        // A completed floor keeps Level, Health, the carried score and a used continue (EndLevel,
+        // OverGame); otherwise the same values as a new run (Startgame.SetNumberOfFloors).
         if (!GameObject.FindGameObjectWithTag("GameOver").GetComponent<OverGame>().levelCompleted)
         {
             PlayerPrefs.SetInt("Health", 0);
             PlayerPrefs.SetInt("Level", 0);
+            PlayerPrefs.SetInt("Continue", 0);
         }
-        PlayerPrefs.SetInt("Continue", 0);
         data.Save();
 
         if (DontShowInter || data.AdsRemoved)

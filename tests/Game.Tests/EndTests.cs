@@ -536,12 +536,13 @@ public class EndTests : GameTest
     }
 
     [Fact]
-    public void EscapeAfterACompletedFloorBuildsTheNextFloorWithTheCarriedHealthAndScore()
+    public void EscapeAfterACompletedFloorBuildsTheNextFloorWithTheCarriedHealthScoreAndUsedContinue()
     {
         DataScript data = Data();
         data.CurrentScore = 40;
         PlayerPrefs.SetInt("Health", 3);
         Level l = Play(infinite: false);
+        PlayerPrefs.SetInt("Continue", 1);
         EndLevel chest = FloorChest(out _);
         Host.Collide(l.player.gameObject, chest.gameObject);
         Host.Run(1.2f);
@@ -553,6 +554,7 @@ public class EndTests : GameTest
         Assert.True(LeaveWithEscape(l.over));
         Host.Run(1.5f);
         Assert.Equal(1, PlayerPrefs.GetInt("Level"));
+        Assert.Equal(1, PlayerPrefs.GetInt("Continue"));
         Assert.Equal(3, l.player.health);
         Assert.Equal(score, l.hs.pointScore);
         Assert.Empty(Host.Errors);
