@@ -26,6 +26,7 @@ public class CamFollow : MonoBehaviour
 
     bool follow, follow2;
     public bool shake;
+    Coroutine shaking;
 
     void Start()
     {
@@ -94,12 +95,13 @@ public class CamFollow : MonoBehaviour
     // Aufrufen des "ScreenShake" Schuttelns
     public void StartScreenShake(float a, float b)
     {
-        StartCoroutine(ScreenShake(a, b));
+        // Kept only for a shake that starts, so DeathShake stops the one that is running.
+        if (shake == false) shaking = StartCoroutine(ScreenShake(a, b));
     }
     //"Shake" reset vor allem falls Spiel fertig ist und Kameraschütteln um ist
     public void DeathShake()
     {
-        StopCoroutine("ScreenShake");
+        if (shaking != null) StopCoroutine(shaking);
         shake = false;
         camShake.gameObject.transform.localPosition = Vector3.zero;
     }

@@ -66,6 +66,7 @@ public class ChooseUpgrades : MonoBehaviour
     private void OnEnable()
     {
         StartCoroutine(OpacityUp());
+        StartCoroutine(create());
     }
 
     IEnumerator create()

@@ -93,6 +93,7 @@ public class EnemyScript : MonoBehaviour
     AudioSource audi01;
     AudioSource audi02;
     AudioSource audi03;
+    float whisperVolume = -1;
 
     public List<AudioClip> audioFalling;
     public AudioClip bounce;
@@ -136,9 +137,9 @@ public class EnemyScript : MonoBehaviour
     {
         if (transform.position.y < (cam.transform.position + new Vector3(0, 10, 0)).y)
         {
-            // The volume is multiplied in place, so every restart scales it by soundMultiplier
-            // again.
-            audi03.volume = audi03.volume * soundMultiplier;
+            // The first volume is kept, so each restart scales it by the current soundMultiplier.
+            if (whisperVolume < 0) whisperVolume = audi03.volume;
+            audi03.volume = whisperVolume * soundMultiplier;
             audi03.Play();
         }
         else
@@ -171,8 +172,8 @@ public class EnemyScript : MonoBehaviour
         dropScript.damaged = true;
         yield return new WaitForSeconds(0.05f);
         // The enemy counts as damaged, and deals chain hits in OnCollisionEnter2D, until its speed
-        // falls to 3 or less on both positive axes.
-        while (rb2d.velocity.y > 3 || rb2d.velocity.x > 3)
+        // falls to 3 or less on both axes, in either direction.
+        while (Mathf.Abs(rb2d.velocity.y) > 3 || Mathf.Abs(rb2d.velocity.x) > 3)
         {
             yield return null;
             if (thisone)
@@ -389,8 +390,7 @@ public class EnemyScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Attackin and Stunin are stopped by name. This only works for coroutines that were started by
-    /// name, which Stunin is not.
+    /// Attackin and Stunin are stopped by name, as both are started by name.
     /// </summary>
     IEnumerator CoSquish()
     {
@@ -994,7 +994,7 @@ public class EnemyScript : MonoBehaviour
             {
                 if (health > 0)
                 {
-                    StartCoroutine(Stunin());
+                    StartCoroutine("Stunin");
                 }
             }
         }

@@ -22,11 +22,12 @@ public class Flash : MonoBehaviour {
 		if(transform.GetChild(k).childCount >0) {
 		
 			for(int j = 0; j < transform.GetChild(k).childCount;j++) {
-		// Grandchildren and lower are added without checking for a SpriteRenderer, and Flashing
-		// will throw on any that lacks one.
+		// Grandchildren and lower are added only with a SpriteRenderer, like the children.
+		if(transform.GetChild(k).GetChild(j).GetComponent<SpriteRenderer>() != null)
 		Sprites.Add(transform.GetChild(k).GetChild(j).gameObject);
 	if(transform.GetChild(k).GetChild(j).childCount >0) {
 		for(int i = 0; i < transform.GetChild(k).GetChild(j).childCount;i++) {
+			if(transform.GetChild(k).GetChild(j).GetChild(i).GetComponent<SpriteRenderer>() != null)
 			Sprites.Add(transform.GetChild(k).GetChild(j).GetChild(i).gameObject);
 		}
 	}

@@ -40,9 +40,9 @@ public class HealthScript : MonoBehaviour
             // The broken heart sits 1 unit deeper in z, behind the full heart.
             Instantiate(heartBroken, transform.position + new Vector3(0, 0, 1), Quaternion.identity, transform.parent);
 
-            // Layout cursor: at i = 4, 8, 12… it moves back 4 columns and down one row, otherwise
-            // one column right.
-            if (i % 4 == 0 && i > 0)
+            // Layout cursor, in rows of 5: at i = 4, 9, 14… it moves back 4 columns and down one
+            // row, otherwise one column right.
+            if (i % 5 == 4)
                 transform.localPosition = new Vector3(transform.localPosition.x - (4 * dist), transform.localPosition.y - dist, transform.localPosition.z);
             else
                 transform.localPosition = new Vector3(transform.localPosition.x + dist, transform.localPosition.y, transform.localPosition.z);
@@ -56,7 +56,8 @@ public class HealthScript : MonoBehaviour
 
     public void AddTempHeart(int number)
     {
-        // numbOfTempHeart is never reset, so repeated calls keep adding to the previous count.
+        // Recounted from the active temp hearts on every call.
+        numbOfTempHeart = 0;
         for(int i = 0; i < AllHeartsTemp.Count; i++)
         {
             if(AllHeartsTemp[i].activeSelf == true)
@@ -71,7 +72,7 @@ public class HealthScript : MonoBehaviour
         {
             GameObject heartsactives = Instantiate(heartTemp, transform.position, Quaternion.identity, transform.parent);
             // Continues the row wrap from where the full hearts ended.
-            if ((i + player.healthStart + numbOfTempHeart) % 4 == 0)
+            if ((i + player.healthStart + numbOfTempHeart) % 5 == 4)
                 transform.localPosition = new Vector3(transform.localPosition.x - (4 * dist), transform.localPosition.y - dist, transform.localPosition.z);
             else
                 transform.localPosition = new Vector3(transform.localPosition.x + dist, transform.localPosition.y, transform.localPosition.z);

@@ -22,6 +22,7 @@ public class PlayerScript : MonoBehaviour
 
     public float wait;
     bool turn;
+    Coroutine throwing;
 
     public Animator anim;
     public Flash flash;
@@ -823,7 +824,9 @@ public class PlayerScript : MonoBehaviour
                     // though aiming is still cleared.
                     if (DIST > 40)
                     {
-                        StartCoroutine(Throw(-x, -y)); //THROW
+                        // A throw still moving is stopped, so only the new one ends its turn.
+                        if (throwing != null) StopCoroutine(throwing);
+                        throwing = StartCoroutine(Throw(-x, -y)); //THROW
 
                         // After a voiced launch, any throw within the next 1.5 seconds uses the
                         // plain sounds at a random pitch, so rapid throws do not repeat the voice

@@ -228,6 +228,7 @@ public class PlayTests : GameTest
     {
         Floor();
         EnemyScript enemy = Enemy(new Vector3(1, 4, 0));
+        Make("Glow", null, Make("Body", null, enemy.flash.transform).transform); // art without a sprite, not flashed
         Start();
         Assert.False(Everyplay.IsRecording());
 
@@ -292,6 +293,9 @@ public class PlayTests : GameTest
         float capped = body.velocity.magnitude;
         Sling(new Vector2(-600, -1800));
         Assert.Equal(capped, body.velocity.magnitude, 2);
+        // A throw made while the last one moves closes that turn and keeps its own open until it settles.
+        Assert.Equal((3, true), (clock.numberTurn, clock.turnStarted));
+        Assert.True(Host.RunUntil(() => !clock.turnStarted, 5));
         Assert.Equal(4, clock.numberTurn);
         Assert.Empty(Host.Errors);
     }
@@ -370,6 +374,75 @@ public class PlayTests : GameTest
         Host.Press(Screen(player.transform.position));
         Host.Step();
         Assert.False(player.aiming);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void AnEnemyKnockedDownAndLeftStaysDamagedWhileItFlies()
+    {
+        Floor();
+        EnemyScript enemy = Enemy(new Vector3(-1, -3, 0), 3);
+        Start();
+        player.strenghPush = 5;
+        Sling(new Vector2(30, 90));
+        Host.Collide(player.gameObject, enemy.gameObject);
+        Host.Run(0.1f);
+        Assert.True(enemy.damaged && enemy.GetComponent<Rigidbody2D>().velocity.y < -3);
+        Assert.True(Host.RunUntil(() => !enemy.damaged, 3));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void ASquishStopsTheRunningShakeAndItsOwnShakeEndsCentred()
+    {
+        Floor();
+        Start();
+        CamFollow follow = view.transform.parent.GetComponent<CamFollow>();
+        follow.StartScreenShake(1, 0.2f);
+        Host.Run(0.1f);
+        player.Squish();
+        Host.Run(0.6f);
+        Assert.Equal((Vector3.zero, false), (view.transform.localPosition, follow.shake));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void EachSpareHeartRewardTopsTheSpareHeartsUpToItsCount()
+    {
+        PlayerPrefs.SetInt("HealthTemp", 1);
+        Floor();
+        Start();
+        player.healthScript.AddTempHeart(2);
+        player.healthScript.AddTempHeart(3);
+        Assert.Equal(3, player.healthScript.AllHeartsTemp.Count);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void UpgradeMenuFliesItsThreeDrawnOffersToTheirSlots()
+    {
+        ChooseUpgrades menu = null;
+        GameObject[] slots = new GameObject[3];
+        Host.Build(() =>
+        {
+            menu = Add<ChooseUpgrades>("Upgrades");
+            menu.gameObject.AddComponent<SpriteRenderer>();
+            menu.Swords = Make("Swords");
+            menu.Shields = Make("Shields");
+            menu.Consumables = Make("Consumables");
+            for (int i = 0; i < 3; i++)
+            {
+                Make("Offer", null, new[] { menu.Swords, menu.Shields, menu.Consumables }[i].transform).SetActive(false);
+                slots[i] = Make("Slot");
+                slots[i].transform.position = new Vector3(2 * i - 2, 1, 0);
+            }
+            (menu.pos01, menu.pos02, menu.pos03) = (slots[0], slots[1], slots[2]);
+            menu.gameObject.SetActive(false);
+        });
+        menu.GenerateRandomList();
+        menu.gameObject.SetActive(true);
+        Host.Run(2);
+        for (int i = 0; i < 3; i++) Assert.True(menu.randomList[i].activeSelf && menu.randomList[i].transform.position == slots[i].transform.position);
         Assert.Empty(Host.Errors);
     }
 
