@@ -104,7 +104,8 @@ public class CloudDungeon : MonoBehaviour
             SetBlocks(dung);
             dung.SetActive(true);
         }
-        else if (lvl < PlayerPrefs.GetInt("NumberFloors") / 4 * 4)
+        // The last quarter runs up to the final floor, also when NumberFloors is not a multiple of 4.
+        else if (lvl < PlayerPrefs.GetInt("NumberFloors"))
         {
             dung = Instantiate(Dungeons[3]);
             dung.transform.GetChild(0).GetComponent<Generation>().chooselevel = 1;

@@ -34,6 +34,7 @@ public class CreateEnemy : MonoBehaviour
     public GameObject specialObj;
 
     HighScore gen;
+    GameObject enemyStart;
 
     void OnEnable()
     {
@@ -42,7 +43,10 @@ public class CreateEnemy : MonoBehaviour
             // Looked up once and kept, since OnEnable runs again each time a pooled spawn point is
             // reused.
             gen = GameObject.FindGameObjectWithTag("Generation").GetComponent<HighScore>();
+            enemyStart = enemy;
         }
+        // Each reuse starts from the inspector's enemy, so no earlier pick is placed again.
+        enemy = enemyStart;
         // Only the first true flag picks the list; with none set, containList keeps its earlier
         // value or stays null.
         if (BGlist)

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Each call instantiates the next prefab in list order, as a child at this position.
+/// Each call instantiates the next prefab in list order, as a child at this position, cycling through the list.
 /// </summary>
 public class InfiniteDungeon : MonoBehaviour
 {
@@ -17,8 +17,8 @@ public class InfiniteDungeon : MonoBehaviour
 
     public void OneMoreDungeon()
     {
-        // Calling this after every entry has been used goes past the end of the list.
-        Instantiate(InfiniteDungeons[number], transform.position, Quaternion.identity, transform);
+        // After every entry has been used the list starts over from the first.
+        Instantiate(InfiniteDungeons[number % InfiniteDungeons.Count], transform.position, Quaternion.identity, transform);
         number++;
     }
 

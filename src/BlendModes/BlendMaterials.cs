@@ -15,8 +15,9 @@ namespace BlendModes
 
       var blendMataterial = new BlendMaterial( objectType, renderMode, blendMode );
       // Overlay, MeshDefault and ParticleDefault always get a new material and are never reused
-      // from the cache.
-      if ( renderMode != RenderMode.Overlay && objectType != ObjectType.MeshDefault && objectType != ObjectType.ParticleDefault && cachedMaterials.Exists( m => m.IsEqual( blendMataterial ) ) )
+      // from the cache, so they are not kept in it either.
+      var reusable = renderMode != RenderMode.Overlay && objectType != ObjectType.MeshDefault && objectType != ObjectType.ParticleDefault;
+      if ( reusable && cachedMaterials.Exists( m => m.IsEqual( blendMataterial ) ) )
         return cachedMaterials.Find( m => m.IsEqual( blendMataterial ) ).Material;
 
       // A passed shader wins; otherwise the path is built from enum names, e.g.
@@ -25,7 +26,8 @@ namespace BlendModes
       material.hideFlags = HideFlags.HideAndDontSave;
       material.EnableKeyword( "Bm" + blendMode );
       blendMataterial.Material = material;
-      cachedMaterials.Add( blendMataterial );
+      if ( reusable )
+        cachedMaterials.Add( blendMataterial );
 
       return material;
     }

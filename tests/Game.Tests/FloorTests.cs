@@ -187,6 +187,26 @@ public class FloorTests : GameTest
         Assert.Empty(Host.Errors);
     }
 
+    [Fact]
+    public void ASpawnPointPlacesTheSpecialObjectOncePerRunAndItsOwnEnemyOnReuse()
+    {
+        Dungeon();
+        CreateEnemy spawn = null;
+        Host.Build(() =>
+        {
+            spawn = Add<CreateEnemy>("Spawn");
+            spawn.Enemylist = spawn.specialGen = true;
+            spawn.specialGenChance = -1;
+            spawn.enemy = Bare("Goblin");
+            spawn.specialObj = Bare("Ball");
+        });
+        Host.Run(0.2f);
+        spawn.gameObject.SetActive(true);
+        Host.Run(0.2f);
+        Assert.Equal(new[] { "Ball", "Goblin" }, enemies.transform.Cast<Transform>().Select(t => t.name));
+        Assert.Empty(Host.Errors);
+    }
+
     /// <summary>A pooled faller under parent: a ball with a rigidbody, and a sprite with followBall and two hole sensors.</summary>
     static GameObject Faller(string spriteTag, Transform parent, Action<GameObject> body)
     {
@@ -337,7 +357,11 @@ public class FloorTests : GameTest
             Host.Step();
             GameObject made = all.Select(a => GameObject.FindGameObjectWithTag(a.tag)).Single(g => g != null);
             made.SetActive(false);
-            if (infinite) Assert.Equal("Section(Clone)", made.transform.GetChild(0).name);
+            if (infinite)
+            {
+                made.GetComponent<InfiniteDungeon>().OneMoreDungeon(); // past the list's end it starts over
+                Assert.Equal("Section(Clone)", made.transform.GetChild(1).name);
+            }
             return made.tag;
         }
         Assert.Equal("E", Pick(true, 0, 4, false));
@@ -372,6 +396,7 @@ public class FloorTests : GameTest
         Assert.Equal(("Dungeon0(Clone)", 1, 1), Build(0, 8));
         Assert.Equal(("Dungeon3(Clone)", 3, 1), Build(13, 16));
         Assert.Equal(("Dungeon4(Clone)", 0, 9), Build(8, 8));
+        Assert.Equal(("Dungeon3(Clone)", 3, 1), Build(13, 14));
         Assert.Empty(Host.Errors);
     }
 
