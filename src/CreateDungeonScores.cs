@@ -69,7 +69,9 @@ public class CreateDungeonScores : MonoBehaviour
 
     private void Start()
     {
-        HandleNewScene();
+        // A first instance made in the dungeon was already handled by sceneLoaded, which set data.
+        if (data == null)
+            HandleNewScene();
     }
 
     private void HandleNewScene()

@@ -73,8 +73,8 @@ public class HighScore : MonoBehaviour
         else if (data.QuestSelected == 4)
         {
             MetersTraveled = distance;
-            // Quests 4, 9 and 11–13 add a stored total from earlier runs, which also inflates the
-            // counter that is later added to the lifetime stats.
+            // Quests 4, 9 and 11–13 add a stored total from earlier runs to their counter; the
+            // lifetime stats below take only this run's counts.
             MetersTraveled += PlayerPrefs.GetInt("PreviousDistance", 0);
             QuestScore = MetersTraveled;
         }
@@ -127,14 +127,14 @@ public class HighScore : MonoBehaviour
         if (dataSend == true)
         {
             data.metersTraveled += distance;
-            data.killTotal += EnemyDefeated;
-            data.breakTotal += PotsDestroyed;
+            data.killTotal += GoblinDefeated + BlobDefeated + WizardDefeated + KaktusDefeated;
+            data.breakTotal += PotBroken + BarrelBroken;
 
             data.blobsDefeated += BlobDefeated;
             data.goblinsDefeated += GoblinDefeated;
             data.wizardsDefeated += WizardDefeated;
             
-            data.coinsCollected += CoinsCollected;
+            data.coinsCollected += CoinsCollected - (data.QuestSelected == 9 ? PlayerPrefs.GetInt("PreviousCoins", 0) : 0);
         }
 
         data.Save();

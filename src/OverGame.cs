@@ -238,8 +238,9 @@ public class OverGame : MonoBehaviour
         {
             contend = true;
         }
-        else
+        else if (contend == false)
         {
+            // Reported only when the continue offer is still on.
             SendAdPresentedEvent(1);
         }
 

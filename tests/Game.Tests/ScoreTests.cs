@@ -260,6 +260,7 @@ public class ScoreTests : GameTest
     [InlineData(4, "PreviousDistance", 300, 450)]
     [InlineData(9, "PreviousCoins", 5, 8)]
     [InlineData(13, "PreviousBombs", 2, 3)]
+    [InlineData(11, "PreviousEnemies", 2, 2)]
     public void FloorEndCarriesTheEarlierFloorsOnce(int quest, string pref, int before, int after)
     {
         Dungeon();
@@ -278,6 +279,7 @@ public class ScoreTests : GameTest
         Assert.Equal(after, PlayerPrefs.GetInt(pref));
         Assert.Equal(after, score.QuestScore);
         Assert.Equal(150, data.metersTraveled);
+        Assert.Equal((3, 0), (data.coinsCollected, data.killTotal)); // this floor's counts only
         NoErrors();
     }
 
