@@ -750,16 +750,18 @@ public class DailyChest : MonoBehaviour
         PlayerPrefs.SetInt("IsQuestHard", PlayerPrefs.GetInt("IsQuestHard", 0) + 1);
 
         data.Save();
+        // The finished quest's tier is read from the counts as they were before this chest
+        // raised them.
         if (skipped)
         {
             // The counter is reset after a skip, so skipping never builds toward the cooldown
             // condition in SetChestLimit.
-            SendQuestSkipped(moneyGot, data.QuestSelected, GetDifficulty(data.numberOfQuestCompleted, data.CurrentQuestCounter));
+            SendQuestSkipped(moneyGot, data.QuestSelected, GetDifficulty(data.numberOfQuestCompleted - 1, data.CurrentQuestCounter - 1));
             data.CurrentQuestCounter = 0;
         }
         else
         {
-            SendQuestCompleted(moneyGot, data.QuestSelected, GetDifficulty(data.numberOfQuestCompleted, data.CurrentQuestCounter));
+            SendQuestCompleted(moneyGot, data.QuestSelected, GetDifficulty(data.numberOfQuestCompleted - 1, data.CurrentQuestCounter - 1));
         }
 
         // SelectQuest finishes in the same frame unless it re-rolls, so QuestSelected is normally
@@ -770,23 +772,24 @@ public class DailyChest : MonoBehaviour
         {
             int daysToAdd = 0;
 
-            // Hours and minutes are combined as HHMM, so 22:45 plus 2h00 gives 2245 + 200 = 2445,
-            // and 2445 >= 2400 moves the reset to the next day. The minute sum itself is never
-            // carried into the hour, so 10:50 plus 0h30 gives minute 80.
-            if (System.DateTime.Now.Hour * 100 + HoursBeforeReset * 100 + System.DateTime.Now.Minute + MinutesBeforeReset >= 2400)
+            // A minute sum of 60 or more carries one hour, so 10:50 plus 0h30 gives 11:20, and an
+            // hour sum of 24 or more moves the reset to the next day: 22:45 plus 2h00 gives 00:45,
+            // and 23:45 plus 0h30 gives 00:15.
+            int carry = (System.DateTime.Now.Minute + MinutesBeforeReset) / 60;
+            if (System.DateTime.Now.Hour + HoursBeforeReset + carry >= 24)
             {
                 DayOfReset = System.DateTime.Now.AddDays(1.0f).DayOfWeek.ToString();
                 // Only valid while HoursBeforeReset is under 24; the largest cooldown set in
                 // SetChestLimit is 8.
-                HourOfReset = System.DateTime.Now.Hour + HoursBeforeReset - 24;
-                MinuteOfReset = System.DateTime.Now.Minute + MinutesBeforeReset;
+                HourOfReset = System.DateTime.Now.Hour + HoursBeforeReset + carry - 24;
+                MinuteOfReset = System.DateTime.Now.Minute + MinutesBeforeReset - carry * 60;
                 daysToAdd = 1;
             }
             else
             {
                 DayOfReset = System.DateTime.Now.DayOfWeek.ToString();
-                HourOfReset = System.DateTime.Now.Hour + HoursBeforeReset;
-                MinuteOfReset = System.DateTime.Now.Minute + MinutesBeforeReset;
+                HourOfReset = System.DateTime.Now.Hour + HoursBeforeReset + carry;
+                MinuteOfReset = System.DateTime.Now.Minute + MinutesBeforeReset - carry * 60;
                 daysToAdd = 0;
             }
             // CheckTime reads DayOfReset, HourOfReset and MinuteOfReset, which are assigned just
@@ -826,6 +829,7 @@ public class DailyChest : MonoBehaviour
         grad.gameObject.SetActive(true);
         gothere = true;
         chestReady = true;
+        numberRumble = 0;
         StartCoroutine(GiveGold(moneyGot));
 
         StartCoroutine(ResetChestNow());
@@ -964,8 +968,8 @@ public class DailyChest : MonoBehaviour
             chest.transform.position = Vector3.Lerp(chest.transform.position, vect, 0.1f);
         }
 
-        // Only the first tap reaches the opening branch of Rumble. Later taps up to seven fall
-        // into the empty branch and do nothing.
+        // Only the first tap after OpenChest reaches the opening branch of Rumble. Later taps up
+        // to seven fall into the empty branch and do nothing.
         if (Input.GetMouseButtonDown(0) && chestReady && numberRumble <= 6)
         {
             numberRumble++;
@@ -1042,9 +1046,11 @@ public class DailyChest : MonoBehaviour
     {
         GetTimeRemaining();
         yield return new WaitForSeconds(1);
-        // Restarts itself every second and never stops on its own. It is also started from
-        // OnEnable, CoStart and OpenChest, so more than one loop can run at the same time.
-        StartCoroutine("CheckTime");
+        // Restarts itself every second while the countdown shows, and stops once ResetChest has
+        // hidden it. It is also started from OnEnable, CoStart and OpenChest, so more than one
+        // loop can run while the countdown shows.
+        if (Timer.activeSelf)
+            StartCoroutine("CheckTime");
     }
     void GetTimeRemaining()
     {
@@ -1063,16 +1069,19 @@ public class DailyChest : MonoBehaviour
                             + System.DateTime.Now.Second;
         int sec = seconds_final - seconds_now;
 
-        // A negative difference means the reset time of day has already passed today, so one day
-        // of seconds is added. A same-weekday target that has already passed is treated as a full
-        // week away.
+        // A negative difference means the reset time of day has already passed today: a target
+        // later in the week gets one day of seconds added, and a same-weekday target has run out,
+        // so the countdown ends even when the second of the reset was never sampled.
         if (sec < 0)
         {
             if (DaysLeft == -1)
             {
-                DaysLeft = 6;
+                sec = 0;
             }
-            sec += 24 * 3600;
+            else
+            {
+                sec += 24 * 3600;
+            }
         }
 
         if (DaysLeft == -1)

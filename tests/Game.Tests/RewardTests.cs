@@ -263,16 +263,19 @@ public class RewardTests : GameTest
         Assert.Empty(Host.Errors);
     }
 
+    /// <summary>The banner after the third quest's chest, its cooldown ending at end; the next goal is 20.</summary>
+    static Quest Cooldown(DateTime end) => QuestBanner(d =>
+    {
+        d.QuestSelected = 1; d.numberOfQuestCompleted = 3; d.dailyChestFillup = 0; d.ResetDailyChestDate = Pack(end);
+        d.DayOfReset = end.DayOfWeek.ToString(); d.HourOfReset = end.Hour; d.MinuteOfReset = end.Minute; d.SecondsOfReset = end.Second;
+    });
+
     [Fact]
     public void BannerTapEndsTheCooldownOnlyAfterACompletedAd()
     {
         IronSource.Agent.RewardedVideoReady = true;
         DateTime end = DateTime.Now.AddMinutes(90);
-        Quest s = QuestBanner(d =>
-        {
-            d.QuestSelected = 1; d.numberOfQuestCompleted = 3; d.dailyChestFillup = 0; d.ResetDailyChestDate = Pack(end);
-            d.DayOfReset = end.DayOfWeek.ToString(); d.HourOfReset = end.Hour; d.MinuteOfReset = end.Minute; d.SecondsOfReset = end.Second;
-        });
+        Quest s = Cooldown(end);
         Host.Run(0.5f);
         Assert.True(s.banner.Timer.activeSelf);
         Assert.True(s.banner.skipButton.activeSelf);
@@ -290,6 +293,20 @@ public class RewardTests : GameTest
         Assert.Equal(20, s.data.dailyChestFillup);
         Assert.True(s.data.ResetDailyChestDate <= Pack(DateTime.Now));
         Assert.True(s.over.watchedAd);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void CooldownEndsOnTheFirstCheckAfterItsSecondEvenWhenThatSecondWasSkipped()
+    {
+        DateTime end = DateTime.Now.AddSeconds(2);
+        Quest s = Cooldown(end);
+        Host.Run(0.5f);
+        Assert.True(s.banner.Timer.activeSelf);
+        while (DateTime.Now < end.AddSeconds(1.1)) System.Threading.Thread.Sleep(100);
+        Host.Run(1);
+        Assert.False(s.banner.Timer.activeSelf);
+        Assert.Equal(20, s.data.dailyChestFillup);
         Assert.Empty(Host.Errors);
     }
 
@@ -322,6 +339,11 @@ public class RewardTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("IsQuestHard"));
         Host.Run(0.5f);
         Assert.Same(s.banner.chestSprite[0], s.banner.backupChest.GetComponent<SpriteRenderer>().sprite);
+        Host.Tap(s.Tap);   // this second chest opens and goes away on taps too
+        Host.Run(1);
+        Host.Tap(s.Tap);
+        Host.Run(0.5f);
+        Assert.True(s.events.activeSelf);
         Assert.Empty(Host.Errors);
     }
 
