@@ -205,7 +205,8 @@ public class DataScript : MonoBehaviour
 
     private void Update()
     {
-        if (Input.GetKeyDown("o"))
+        // A developer's shortcut: in the editor only, so a player's keyboard cannot wipe the save.
+        if (Application.isEditor && Input.GetKeyDown("o"))
         {
             DeleteSave();
         }
@@ -325,6 +326,7 @@ public class DataScript : MonoBehaviour
         else
         {
             Destroy(gameObject);
+            return;
         }
         // These counters reset on every launch, not only the first.
         PlayerPrefs.SetInt("Continue", 0);

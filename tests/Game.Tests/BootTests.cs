@@ -58,6 +58,8 @@ public class BootTests : GameTest
         data.EarnGold(250);
         data.CharactersUnlocked[5] = true;
         data.Save();
+        Host.Key("o");   // a player's keyboard: the editor's wipe key leaves the save alone
+        Host.Step();
 
         Host.Reset(Host.DataPath);
         Host.Echo = false;
