@@ -428,9 +428,9 @@ public class LevelGacha : MonoBehaviour
             }
             else
             {
-                // The legendary branch always avoids duplicates. It walks down the pools until one
-                // still has a locked id: legendary, then the other legendary kind, then epic, then
-                // common.
+                // The legendary branch avoids duplicates while any pool has a locked id. It walks
+                // down the pools until one still has a locked id: legendary, then the other
+                // legendary kind, then epic, then common.
                 NoDuplicateFCT(CharactersLegendary, data.NumbCharaUnlocked);
 				chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = LegendaryColor;
 
@@ -469,6 +469,14 @@ public class LevelGacha : MonoBehaviour
 					NoDuplicateFCT(WeaponsCommon, data.NumbWeaponUnlocked);
 					CharaOrWeapon = 0;
 					chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = CommonColor;
+				}
+
+				//when everything is unlocked, a legendary character comes again as a duplicate
+				if (Noduplicate.Count == 0)
+				{
+					NoDuplicateFCT(CharactersLegendary, new List<int>());
+					CharaOrWeapon = 1;
+					chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = LegendaryColor;
 				}
 
 				// Picks from whichever pool was filled last. The rarity colour set next to that
@@ -609,6 +617,14 @@ public class LevelGacha : MonoBehaviour
 					NoDuplicateFCT(CharactersCommon, data.NumbCharaUnlocked);
 					CharaOrWeapon = 1;
 					chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = CommonColor;
+				}
+
+				//when everything is unlocked, a legendary weapon comes again as a duplicate
+				if (Noduplicate.Count == 0)
+				{
+					NoDuplicateFCT(WeaponsLegendary, new List<int>());
+					CharaOrWeapon = 0;
+					chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = LegendaryColor;
 				}
 
 				rdm = Random.Range(0, Noduplicate.Count);

@@ -928,8 +928,14 @@ public class ShopScript : MonoBehaviour
                     chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = CommonColor;
                 }
 
-                // The legendary path has no final fallback. When every pool is exhausted,
-                // Noduplicate is empty and this indexing throws.
+                // When every pool is unlocked, a legendary character comes again as a duplicate.
+                if (Noduplicate.Count == 0)
+                {
+                    NoDuplicateFCT(CharactersLegendary, new List<int>());
+                    CharaOrWeapon = 1;
+                    chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = LegendaryColor;
+                }
+
                 rdm = UnityEngine.Random.Range(0, Noduplicate.Count);
                 allNum = Noduplicate[rdm];
             }
@@ -1073,6 +1079,14 @@ public class ShopScript : MonoBehaviour
                     NoDuplicateFCT(CharactersCommon, data.NumbCharaUnlocked);
                     CharaOrWeapon = 1;
                     chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = CommonColor;
+                }
+
+                // When every pool is unlocked, a legendary weapon comes again as a duplicate.
+                if (Noduplicate.Count == 0)
+                {
+                    NoDuplicateFCT(WeaponsLegendary, new List<int>());
+                    CharaOrWeapon = 0;
+                    chest.transform.GetChild(0).GetChild(1).GetChild(1).gameObject.GetComponent<SpriteRenderer>().color = LegendaryColor;
                 }
 
                 rdm = UnityEngine.Random.Range(0, Noduplicate.Count);

@@ -267,6 +267,25 @@ public class GachaTests : GameTest
         return over;
     }
 
+    // with every pool owned (legendary character 6 and weapon 7 too), a legendary roll of either type draws its
+    // legendary item again and refunds 500
+    void LegendaryDuplicates(System.Action open, GameObject chest, Vector3 buy, float legendary, Vector3 outside)
+    {
+        data.CharactersUnlocked[6] = data.WeaponUnlocked[7] = true;
+        data.GetNumbChara();
+        foreach (bool weapon in new[] { false, true })
+        {
+            open();
+            Buy(buy, weapon, legendary, 1);
+            Assert.Equal("x500", Labels(chest).GetChild(1).GetChild(0).GetComponent<Text>().text);
+            Assert.Equal(LegendaryTint, Tint(chest));
+            Tap(outside);
+            Host.Run(1f);
+            Tap(outside);
+            Host.Run(0.2f);
+        }
+    }
+
     // ---- J24 shop gold chest ----
 
     [Fact]
@@ -369,6 +388,9 @@ public class GachaTests : GameTest
         Assert.Equal(2250, data.Gold);
         Assert.Equal("2250", GoldText());
         Assert.Equal(21, data.numberOfChestsOpened);
+
+        LegendaryDuplicates(() => { Host.Click(() => shop.OpenBoardFirstChest()); Host.Run(0.1f); }, shop.chest, MenuBuy, 0.95f, MenuOutside);
+        Assert.Equal(1250, data.Gold);
         Assert.Empty(Host.Errors);
     }
 
@@ -439,6 +461,10 @@ public class GachaTests : GameTest
         Assert.Equal(999, data.Gold);
         Assert.False(gacha.chest.transform.GetChild(1).gameObject.activeSelf);
         Assert.Equal(4, data.numberOfChestsOpened);
+
+        data.EarnGold(2001);
+        LegendaryDuplicates(() => { Host.Click(() => over.GetUnlockBoard()); Host.Step(); }, gacha.chest, LevelBuy, 0.9f, LevelOutside);
+        Assert.Equal(2000, data.Gold);
         Assert.Empty(Host.Errors);
     }
 
