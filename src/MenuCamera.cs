@@ -39,7 +39,8 @@ public class MenuCamera : MonoBehaviour {
     private int x;
 	public Vector3 destination;
     /// <summary>
-    /// Overwritten in Start from the device DPI, so 3 only applies until then.
+    /// Overwritten in Start from the device DPI, so 3 only applies until then, or on a device that
+    /// reports no DPI (0).
     /// </summary>
     private float DPImultiplier = 3f;
 
@@ -70,7 +71,8 @@ public class MenuCamera : MonoBehaviour {
     {
         // A 450 dpi screen gives 1.5; drag distances are divided by this so scroll and swipe feel
         // the same across densities.
-        DPImultiplier = Screen.dpi / 300f;
+        if (Screen.dpi > 0)
+            DPImultiplier = Screen.dpi / 300f;
 
         print("DPI IS " + Screen.dpi);
 
@@ -371,7 +373,8 @@ public class MenuCamera : MonoBehaviour {
 				}
 			}
 
-			if (touch.phase == TouchPhase.Ended) 
+			// A touch the system cancels ends the gesture as a lifted finger does.
+			if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) 
 			{
                 menuSounds.StopLoop();
 

@@ -57,8 +57,10 @@ public class SelectCharacterLevel : MonoBehaviour
     {
         Instance = this;
         // Screens are scaled against 150 dpi. For example, a 300 dpi screen gives a multiplier of
-        // 2, which doubles the drag dead zone and halves the drag offset.
-        DPImultiplier = Screen.dpi / 150;
+        // 2, which doubles the drag dead zone and halves the drag offset. A device that reports no
+        // dpi (0) keeps 1.5.
+        if (Screen.dpi > 0)
+            DPImultiplier = Screen.dpi / 150;
         menuSounds = GameObject.FindGameObjectWithTag("MenuSounds").GetComponent<MenuSounds>();
 
         cam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>();
@@ -420,7 +422,7 @@ public class SelectCharacterLevel : MonoBehaviour
 
             Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Button>().interactable = false;
             Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Image>().color = new Color(0.7f, 0.7f, 0.7f);
-            ChangeButtonColor(Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Image>(), 0.1f, -0.2f);
+            ChangeButtonColor(Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Image>(), 0.1f, -0.3f);
             ChangeCharaColor(Characters[PlayerPrefs.GetInt("CharaCount")], 0, 0);
             selectionBorder[0].SetActive(true);
             randomCharaBtn.transform.GetChild(1).gameObject.SetActive(false);
@@ -795,6 +797,7 @@ public class SelectCharacterLevel : MonoBehaviour
 
                     break;
 
+                case TouchPhase.Canceled: // a touch the system cancels ends as a lifted finger does
                 case TouchPhase.Ended:
                     // position of end of the same touch to calculate distance or time between touch and letgo
                     posEnd = Input.mousePosition.x;

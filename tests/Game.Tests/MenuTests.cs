@@ -219,6 +219,21 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void AScreenReportingNoDpiStillTurnsAndScrolls()
+    {
+        Host.SetScreen(1080, 1920, 0);
+        LoadMenu(BuildMenuCamera);
+        Host.Step();
+        Swipe(600, 500);
+        Assert.True(Arrived(1));
+        Host.Press(new Vector2(500, 800));
+        Host.Step();
+        Host.Drag(new Vector2(505, 1100));
+        Host.Step();
+        Assert.Equal(300f / 70 / 3, cam.SelectShop.transform.position.y, 2);
+    }
+
+    [Fact]
     public void VerticalDragScrollsTheListBlocksButtonsAndAFlickCarriesOn()
     {
         LoadMenu(BuildMenuCamera);
