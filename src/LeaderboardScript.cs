@@ -39,11 +39,15 @@ public class LeaderboardScript : MonoBehaviour {
 		if(Social.localUser.authenticated == false)
         {
 			// Authentication is asynchronous, so the reports below can run before it finishes and
-			// then be skipped.
+			// then be skipped; a successful sign-in reports the bests again.
 			Social.localUser.Authenticate((bool success) =>
 			{
 				if (success == true)
+				{
 					Debug.Log("Authentication successful");
+					ReportScore(data.BestScore, BEST_ID);
+					ReportScore(data.BestDistance, GLOBAL_ID);
+				}
 				else
 					Debug.Log("Authentication failed");
 			});

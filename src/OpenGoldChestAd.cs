@@ -165,7 +165,9 @@ public class OpenGoldChestAd : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetKeyDown("k"))
+        // A developer's shortcut: in the editor only, so a player's keyboard cannot open the
+        // chest without the advert or purchase that pays for it.
+        if (Application.isEditor && Input.GetKeyDown("k"))
         {
             OpenChest();
         }

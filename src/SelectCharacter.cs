@@ -309,7 +309,7 @@ public class SelectCharacter : MonoBehaviour
             Gear.SetChara(x);
             Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Button>().interactable = false;
             Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Image>().color = new Color(0.7f, 0.7f, 0.7f);
-            ChangeButtonColor(Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Image>(), 0.1f, -0.2f);
+            ChangeButtonColor(Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Image>(), 0.1f, -0.3f);
             ChangeCharaColor(Characters[PlayerPrefs.GetInt("CharaCount")], 0f, 0f);
             selectionBorder[0].transform.position = Characters[PlayerPrefs.GetInt("CharaCount")].transform.position;
         }
