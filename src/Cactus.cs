@@ -257,6 +257,11 @@ public class Cactus : MonoBehaviour
                 exploding = false;
                 GetComponent<Rigidbody2D>().isKinematic = false;
             }
+            // The sound loop stopped when the object was deactivated.
+            if (loopSound)
+            {
+                StartCoroutine(StartSound());
+            }
         }
 
         //Mehr als ein mal aktivzert
@@ -375,7 +380,7 @@ public class Cactus : MonoBehaviour
             else if (coll.transform.tag == "Props")
             {
                 //Richtung bestimmen und Knockback (falls es Rigidbody gibt
-                if (projectile == false)
+                if (projectile == false && coll.transform.GetComponent<Rigidbody2D>() != null)
                 {
                     Vector2 force = coll.transform.position - transform.position;
                     force.Normalize();
@@ -389,7 +394,10 @@ public class Cactus : MonoBehaviour
                 if (coll.GetComponent<Cactus>().health > 0)
                 {
                     coll.transform.GetComponent<Cactus>().Damage(strengh);
-                    coll.transform.GetComponent<Cactus>().dropScript.combo++;
+                    if (coll.transform.GetComponent<Cactus>().dropScript != null)
+                    {
+                        coll.transform.GetComponent<Cactus>().dropScript.combo++;
+                    }
                 }
             }
         }
@@ -473,7 +481,10 @@ public class Cactus : MonoBehaviour
                 if (Kaktus)
                 {
                     coll.transform.GetComponent<Cactus>().Damage(strengh);
-                    coll.transform.GetComponent<Cactus>().dropScript.combo++;
+                    if (coll.transform.GetComponent<Cactus>().dropScript != null)
+                    {
+                        coll.transform.GetComponent<Cactus>().dropScript.combo++;
+                    }
                 }
                 else
                 {
@@ -496,7 +507,11 @@ public class Cactus : MonoBehaviour
     }
     public void Squish()
     {
-        StartCoroutine(CoSquish());
+        // Once per life: a flame or stone that keeps touching would otherwise restart the blow-up every step.
+        if (!squish)
+        {
+            StartCoroutine(CoSquish());
+        }
     }
     /// <summary>
     /// A bomb squished by something lying on it explodes at once with no fuse wait. Other props
@@ -517,7 +532,14 @@ public class Cactus : MonoBehaviour
             //Schlauch Animation
             Anim.SetBool("Squish", true);
             //Baum schieben
-            GetComponent<CircleCollider2D>().enabled = false;
+            if (GetComponent<CircleCollider2D>() != null)
+            {
+                GetComponent<CircleCollider2D>().enabled = false;
+            }
+            else if (GetComponent<BoxCollider2D>() != null)
+            {
+                GetComponent<BoxCollider2D>().enabled = false;
+            }
             yield return new WaitForSeconds(0.7f);
             // The x position is random, 200000 to 999000, so several hidden objects do not stack.
             transform.parent.position = new Vector3(1000 * Random.Range(200, 1000), -1000, 0);
@@ -630,7 +652,14 @@ public class Cactus : MonoBehaviour
                 }
             }
         //Collider aus; falls nicht fällt und keine Bombe verschwinden lassen
-        GetComponent<CircleCollider2D>().enabled = false;
+        if (GetComponent<CircleCollider2D>() != null)
+        {
+            GetComponent<CircleCollider2D>().enabled = false;
+        }
+        else if (GetComponent<BoxCollider2D>() != null)
+        {
+            GetComponent<BoxCollider2D>().enabled = false;
+        }
             if (!fall && !Bomb)
             {
 

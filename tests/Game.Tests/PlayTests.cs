@@ -513,6 +513,7 @@ public class PlayTests : GameTest
         Floor();
         Cactus pot = Prop(new Vector3(1, 14, 0), 3);
         Cactus jar = Prop(new Vector3(2, 14, 0));
+        pot.loopSound = true;
         Start();
 
         Sling(new Vector2(-60, -180));
@@ -534,6 +535,34 @@ public class PlayTests : GameTest
         Assert.Equal(3, pot.health);
         Assert.True(pot.healthScript.AllHearts.TrueForAll(h => h.activeSelf));
         Assert.Equal(Vector3.zero, pot.transform.localPosition);
+        AudioSource voice = pot.transform.GetChild(0).GetComponent<AudioSource>();
+        Assert.False(voice.isPlaying);
+        pot.transform.parent.position = new Vector3(1, 14, 0);
+        Host.Run(1f);
+        Assert.True(voice.isPlaying);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void APropWithNoBodyLootOrRoundColliderTakesFlameAndSpikesAndBreaks()
+    {
+        Floor();
+        Cactus crate = Prop(new Vector3(1, 14, 0), 2), spiny = Prop(new Vector3(2, 14, 0)), fire = Prop(new Vector3(0, 14, 0));
+        Host.Build(() =>
+        {
+            foreach (Component c in new Component[] { crate.GetComponent<Rigidbody2D>(), crate.GetComponent<DropLoot>(), crate.GetComponent<CircleCollider2D>() }) Object.Destroy(c);
+            crate.gameObject.AddComponent<BoxCollider2D>();
+        });
+        spiny.Kaktus = fire.flame = fire.invicible = true;
+        spiny.strengh = fire.strengh = 1;
+        Start();
+
+        Host.Trigger(fire.gameObject, crate.gameObject, "Stay");
+        Assert.Equal(1, crate.health);
+        Host.Collide(spiny.gameObject, crate.gameObject);
+        Assert.Equal(0, crate.health);
+        Assert.True(Host.RunUntil(() => !crate.transform.parent.gameObject.activeSelf, 3));
+        Assert.False(crate.GetComponent<BoxCollider2D>().enabled);
         Assert.Empty(Host.Errors);
     }
 
