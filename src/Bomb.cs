@@ -8,10 +8,16 @@ public class Bomb : MonoBehaviour
     public GameObject explosion;
     public GameObject[] Enemies;
     public GameObject[] Props;
+    bool blowing;
     // Start is called before the first frame update
     void Start()
     {
         
+    }
+
+    void OnEnable()
+    {
+        blowing = false;
     }
 
     /// <summary>
@@ -45,15 +51,18 @@ public class Bomb : MonoBehaviour
                 Enemies[i].transform.GetComponent<EnemyScript>().Damage(strengh);
             }
         }
-        // Every Props-tagged object is assumed to carry a Rigidbody2D and Cactus.
+        // Every Props-tagged object is assumed to carry a Cactus; only those with a Rigidbody2D are pushed.
         for (int i = 0; i < Props.Length; i++)
         {
             if (Vector2.Distance(transform.position, Props[i].transform.position) < 2)
             {
                 Vector2 direction = Props[i].transform.position - transform.position;
                 direction.Normalize();
-                Props[i].transform.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
-                Props[i].transform.GetComponent<Rigidbody2D>().AddForce(direction * 1000);
+                if (Props[i].transform.GetComponent<Rigidbody2D>() != null)
+                {
+                    Props[i].transform.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+                    Props[i].transform.GetComponent<Rigidbody2D>().AddForce(direction * 1000);
+                }
                 Props[i].transform.GetComponent<Cactus>().Damage(strengh);
             }
         }
@@ -62,11 +71,14 @@ public class Bomb : MonoBehaviour
         transform.parent.gameObject.SetActive(false);
     }
     /// <summary>
-    /// Each collision starts another fuse, so several hits before blowing up schedule several
-    /// explosions.
+    /// The first collision lights the fuse; later hits before the blow-up start no other.
     /// </summary>
     private void OnCollisionEnter2D(Collision2D coll)
     {
-        StartCoroutine(BlowUp());
+        if (!blowing)
+        {
+            blowing = true;
+            StartCoroutine(BlowUp());
+        }
     }
 }

@@ -603,6 +603,8 @@ public class PlayTests : GameTest
         Assert.False(bomb.range.activeSelf);
 
         Host.Collide(mine.gameObject, player.gameObject);
+        Host.Step();
+        Host.Collide(mine.gameObject, victim.gameObject);
         Host.Run(1.9f);
         Assert.False(mine.explosion.activeSelf);
         Host.Run(0.2f);
