@@ -149,11 +149,12 @@ public class DropLoot : MonoBehaviour
                     PlayerPrefs.SetInt("SwordCount", 36);
                 }
             }
+            // Set before the roll, so a later squish or fall cannot count this kill again.
+            drop = true;
             // A dropChance of 0 means always drop; otherwise the drop happens with probability 1
             // minus dropChance, e.g. 0.3 drops 70% of the time.
             if (dropChance == 0 || Random.value > dropChance)
             {
-                drop = true;
                 if (numberToDrop >= 5)
                 {
                     StartCoroutine(Drop5());
@@ -188,12 +189,12 @@ public class DropLoot : MonoBehaviour
                 SendPoints(false);
             }
             SendScoreDeath();
+            drop = true;
             // A squish drops one more coin than a normal death, up to five, and marks the coins as
             // squished.
             if (dropChance == 0 || Random.value > dropChance)
             {
                 squish = true;
-                drop = true;
                 if (numberToDrop >= 5)
                 {
                     StartCoroutine(Drop5());
@@ -329,10 +330,14 @@ public class DropLoot : MonoBehaviour
             if (LootList.transform.GetChild(i).name == Loot[0].name && LootList.transform.GetChild(i).gameObject.activeSelf == false)
             {
                 LootList.transform.GetChild(i).position = new Vector3(this.transform.position.x, this.transform.position.y, 0) + pos;
-                // Mirrors the coin when the root object is flipped on x.
+                // Mirrors the coin when the root object is flipped on x, else gives it the prefab's scale back.
                 if (transform.root.localScale.x < 0)
                 {
                     LootList.transform.GetChild(i).localScale = new Vector3(-transform.localScale.x, transform.localScale.y, transform.localScale.z);
+                }
+                else
+                {
+                    LootList.transform.GetChild(i).localScale = Loot[0].transform.localScale;
                 }
                 LootList.transform.GetChild(i).gameObject.SetActive(true);
                 if (squish)
