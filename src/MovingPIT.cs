@@ -11,6 +11,7 @@ public class MovingPIT : MonoBehaviour {
 	public float maxpos;
 
     bool wait;
+    bool tapped;
 
 	void Start () 
 	{
@@ -27,17 +28,27 @@ public class MovingPIT : MonoBehaviour {
     }
 
     // Update is called once per frame
+    void Update ()
+    {
+        // A tap is seen on its rendered frame and kept for the next physics step.
+        if (Input.GetMouseButtonDown(0))
+        {
+            tapped = true;
+        }
+    }
+
     void FixedUpdate () 
 	{
         // A speed of 0 means it waits for a tap once the player is above y 0, then speed becomes
         // 1.
-        if (speed == 0 && Input.GetMouseButtonDown(0))
+        if (speed == 0 && tapped)
         {
             if(PlayerScript.Instance.gameObject.transform.position.y > 0)
             {
                 speed = 1;
             }
         }
+        tapped = false;
 
         if(transform.position.y < cam.transform.position.y -1.5f  && wait && PlayerScript.Instance.health > 0 && !PlayerScript.Instance.squish)
         {
