@@ -147,7 +147,7 @@ public class StoneScript : MonoBehaviour
         }
         moving = true;
         // Each step covers a fraction speed of the remaining gap, and speed grows by a third per
-        // step until capped at 1; with speedStart 0.3: 0.3, 0.4, 0.53...
+        // step, capped at 1 before the next step; with speedStart 0.3: 0.3, 0.4, 0.53...
         if (Vector3.Distance(Stone.transform.position, there.position) > 0.11f)
         {
             rb2d.MovePosition(Stone.transform.position + (there.position-Stone.transform.position)*speed);
@@ -155,7 +155,7 @@ public class StoneScript : MonoBehaviour
             {
                 speed = speed + speed / 3;
             }
-            else
+            if(speed>1)
             {
                 speed = 1;
             }
