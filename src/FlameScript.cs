@@ -130,6 +130,7 @@ public static float soundMultiplier;
 	}
 	
     IEnumerator ChangeSize () {
+			float wait = timeUp;
 			// restart skips both branches but keeps the timer running. Only OnEnable clears it.
 			if(transform.GetComponent<Cactus>().flame == true && !restart) {
 		PlaySound(audi01, audioFlameDown, 1f, 0.2f);
@@ -137,6 +138,7 @@ public static float soundMultiplier;
 		anim.SetBool("GoBig", false);
 		anim.SetBool("GoSmall", true);
 		StartCoroutine(flameON(0f, false));
+		wait = timeDown;
 		}
 		else if(!restart) {
 		PlaySound(audi01, audioFlameUp, 1f, 0.2f);
@@ -145,8 +147,8 @@ public static float soundMultiplier;
 		anim.SetBool("GoBig", true);
 		StartCoroutine(flameON(0.3f, true));
 		}
-		// Both states last timeUp, and timeDown is not read.
-		yield return new WaitForSeconds(timeUp);
+		// The flame stays up for timeUp and down for timeDown; a restart waits timeUp.
+		yield return new WaitForSeconds(wait);
 		StartCoroutine(ChangeSize());
     }
 	

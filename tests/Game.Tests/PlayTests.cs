@@ -633,7 +633,7 @@ public class PlayTests : GameTest
             fire.audioDamaged = new AudioClip();
             FlameScript script = flame.AddComponent<FlameScript>();
             script.startUp = true;
-            script.timeUp = 2;
+            script.timeUp = script.timeDown = 2;
             script.anim = flame.AddComponent<Animator>();
             script.audioFlameUp = script.audioFlameDown = new AudioClip();
         });
