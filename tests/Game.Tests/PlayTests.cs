@@ -586,6 +586,7 @@ public class PlayTests : GameTest
         Floor();
         Cactus pot = Prop(new Vector3(1, 14, 0), 3);
         Cactus jar = Prop(new Vector3(2, 14, 0));
+        pot.loopSound = true;
         Start();
 
         Sling(new Vector2(-60, -180));
@@ -607,6 +608,34 @@ public class PlayTests : GameTest
         Assert.Equal(3, pot.health);
         Assert.True(pot.healthScript.AllHearts.TrueForAll(h => h.activeSelf));
         Assert.Equal(Vector3.zero, pot.transform.localPosition);
+        AudioSource voice = pot.transform.GetChild(0).GetComponent<AudioSource>();
+        Assert.False(voice.isPlaying);
+        pot.transform.parent.position = new Vector3(1, 14, 0);
+        Host.Run(1f);
+        Assert.True(voice.isPlaying);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void APropWithNoBodyLootOrRoundColliderTakesFlameAndSpikesAndBreaks()
+    {
+        Floor();
+        Cactus crate = Prop(new Vector3(1, 14, 0), 2), spiny = Prop(new Vector3(2, 14, 0)), fire = Prop(new Vector3(0, 14, 0));
+        Host.Build(() =>
+        {
+            foreach (Component c in new Component[] { crate.GetComponent<Rigidbody2D>(), crate.GetComponent<DropLoot>(), crate.GetComponent<CircleCollider2D>() }) Object.Destroy(c);
+            crate.gameObject.AddComponent<BoxCollider2D>();
+        });
+        spiny.Kaktus = fire.flame = fire.invicible = true;
+        spiny.strengh = fire.strengh = 1;
+        Start();
+
+        Host.Trigger(fire.gameObject, crate.gameObject, "Stay");
+        Assert.Equal(1, crate.health);
+        Host.Collide(spiny.gameObject, crate.gameObject);
+        Assert.Equal(0, crate.health);
+        Assert.True(Host.RunUntil(() => !crate.transform.parent.gameObject.activeSelf, 3));
+        Assert.False(crate.GetComponent<BoxCollider2D>().enabled);
         Assert.Empty(Host.Errors);
     }
 
@@ -647,6 +676,8 @@ public class PlayTests : GameTest
         Assert.False(bomb.range.activeSelf);
 
         Host.Collide(mine.gameObject, player.gameObject);
+        Host.Step();
+        Host.Collide(mine.gameObject, victim.gameObject);
         Host.Run(1.9f);
         Assert.False(mine.explosion.activeSelf);
         Host.Run(0.2f);
@@ -675,7 +706,7 @@ public class PlayTests : GameTest
             fire.audioDamaged = new AudioClip();
             FlameScript script = flame.AddComponent<FlameScript>();
             script.startUp = true;
-            script.timeUp = 2;
+            script.timeUp = script.timeDown = 2;
             script.anim = flame.AddComponent<Animator>();
             script.audioFlameUp = script.audioFlameDown = new AudioClip();
         });
