@@ -145,9 +145,8 @@ public class Cactus : MonoBehaviour
         yield return new WaitForSeconds(0.05f);
         if (rb2d != null)
         {
-            // Only positive velocity is checked, so fast movement left or downward does not extend
-            // the damaged state.
-            while (rb2d.velocity.y > 3 || rb2d.velocity.x > 3)
+            // Fast movement in any direction extends the damaged state.
+            while (Mathf.Abs(rb2d.velocity.y) > 3 || Mathf.Abs(rb2d.velocity.x) > 3)
             {
                 yield return null;
             }

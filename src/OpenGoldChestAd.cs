@@ -179,7 +179,7 @@ public class OpenGoldChestAd : MonoBehaviour
 
         // The chest eases 10% of the remaining distance toward vect and Chestscale each frame, so
         // it slows as it nears the target.
-        if (chest.transform.position != vect && transform.localScale != Chestscale && gothere)
+        if (chest.transform.position != vect && chest.transform.localScale != Chestscale && gothere)
         {
             chest.transform.localScale = Vector3.Lerp(chest.transform.localScale, Chestscale, 0.1f);
             chest.transform.position = Vector3.Lerp(chest.transform.position, vect, 0.1f);

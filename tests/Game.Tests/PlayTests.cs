@@ -378,17 +378,20 @@ public class PlayTests : GameTest
     }
 
     [Fact]
-    public void AnEnemyKnockedDownAndLeftStaysDamagedWhileItFlies()
+    public void AnEnemyOrPropKnockedDownAndLeftStaysDamagedWhileItFlies()
     {
         Floor();
         EnemyScript enemy = Enemy(new Vector3(-1, -3, 0), 3);
+        Cactus pot = Prop(new Vector3(-2, -3, 0), 3);
         Start();
         player.strenghPush = 5;
         Sling(new Vector2(30, 90));
         Host.Collide(player.gameObject, enemy.gameObject);
+        Host.Collide(player.gameObject, pot.gameObject);
         Host.Run(0.1f);
         Assert.True(enemy.damaged && enemy.GetComponent<Rigidbody2D>().velocity.y < -3);
-        Assert.True(Host.RunUntil(() => !enemy.damaged, 3));
+        Assert.True(pot.damaged && pot.GetComponent<Rigidbody2D>().velocity.y < -3);
+        Assert.True(Host.RunUntil(() => !enemy.damaged && !pot.damaged, 3));
         Assert.Empty(Host.Errors);
     }
 
