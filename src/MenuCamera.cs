@@ -36,7 +36,7 @@ public class MenuCamera : MonoBehaviour {
 	public GameObject ScreenRightpos;
     public GameObject ScreenCenterpos;
     public List<GameObject> ScreenPosList;
-    private int x;
+    private int screenIndex;
 	public Vector3 destination;
     /// <summary>
     /// Overwritten in Start from the device DPI, so 3 only applies until then, or on a device that
@@ -148,7 +148,7 @@ public class MenuCamera : MonoBehaviour {
     public void SetDestination(int dest)
     {
         destination = ScreenPosList[dest].transform.position;
-        x = dest;
+        screenIndex = dest;
 		settingsActive = false;
         if (settingsScreen.activeSelf)
         {
@@ -160,12 +160,12 @@ public class MenuCamera : MonoBehaviour {
 
 		// Select and selectYMax must change together, or scrolling clamps the new list with the
 		// old list's limit.
-		if (x == 1)//SHOP
+		if (screenIndex == 1)//SHOP
         {
             selectYMax = YmaxShop;
 			Select = SelectShop;
         }
-        else if(x == 0)//CHARACTER
+        else if(screenIndex == 0)//CHARACTER
         {
             if(CharaNotif.activeSelf)
             {
@@ -179,12 +179,12 @@ public class MenuCamera : MonoBehaviour {
 
 
         }
-        else if(x == 2)//ACHIEVMENTS
+        else if(screenIndex == 2)//ACHIEVMENTS
         {
             selectYMax = YmaxAchiev;
             Select = SelectAchiev;
         }
-        else if(x == 3)//LEADERBOARDS
+        else if(screenIndex == 3)//LEADERBOARDS
         {
             selectYMax = YmaxLeader;
             Select = SelectLeader;
@@ -197,15 +197,15 @@ public class MenuCamera : MonoBehaviour {
     private void MOVERight()
     {
         menuSounds.PlayScrollSideSound();
-        x++;
+        screenIndex++;
 
-        if (x > ScreenPosList.Count - 1)
+        if (screenIndex > ScreenPosList.Count - 1)
         {
-            x = ScreenPosList.Count-1;
+            screenIndex = ScreenPosList.Count-1;
         }
-        destination = ScreenPosList[x].transform.position;
+        destination = ScreenPosList[screenIndex].transform.position;
 
-        if (x == 0)//CHARACTER
+        if (screenIndex == 0)//CHARACTER
         {
             selectYMax = YmaxCharaScreen;
 
@@ -214,21 +214,21 @@ public class MenuCamera : MonoBehaviour {
 
 
         }
-        else if(x == 1)//SHOP
+        else if(screenIndex == 1)//SHOP
         {
 
             selectYMax = YmaxShop;
             Select = SelectShop;
 
         }
-        else if(x == 2)//ACHIEVMENTS
+        else if(screenIndex == 2)//ACHIEVMENTS
         {
 
             selectYMax = YmaxAchiev;
             Select = SelectAchiev;
 
         }
-        else if(x == 3)//LEADER BOARDS
+        else if(screenIndex == 3)//LEADER BOARDS
         {
 
             selectYMax = YmaxLeader;
@@ -243,15 +243,15 @@ public class MenuCamera : MonoBehaviour {
     private void MOVELeft()
     {
         menuSounds.PlayScrollSideSound();
-        x--;
+        screenIndex--;
 
-        if (x < 0)
+        if (screenIndex < 0)
         {
-            x = 0;
+            screenIndex = 0;
         }
-        destination = ScreenPosList[x].transform.position;
+        destination = ScreenPosList[screenIndex].transform.position;
 
-        if (x == 0)
+        if (screenIndex == 0)
         {
             if (CharaNotif.activeSelf)
             {
@@ -265,13 +265,13 @@ public class MenuCamera : MonoBehaviour {
 
 
         }
-        else if(x == 1)
+        else if(screenIndex == 1)
         {
             selectYMax = YmaxShop;
             Select = SelectShop;
 
         }
-        else if(x == 2)
+        else if(screenIndex == 2)
         {
 
             selectYMax = YmaxAchiev;
@@ -279,7 +279,7 @@ public class MenuCamera : MonoBehaviour {
 
         }
 
-        else if(x == 3)
+        else if(screenIndex == 3)
         {
 
             selectYMax = YmaxLeader;
@@ -468,9 +468,9 @@ public class MenuCamera : MonoBehaviour {
 		}
 	}
 
-    public void StartScreenShake(float d, float m)
+    public void StartScreenShake(float duration, float magnitude)
     {
-        StartCoroutine(ScreenShake(d, m));
+        StartCoroutine(ScreenShake(duration, magnitude));
     }
     /// <summary>
     /// Jitters the camera for duration seconds; the damper keeps full strength until 75% of the
