@@ -69,7 +69,7 @@ public class SelectCharacter : MonoBehaviour
             }
         }
 
-        button.transform.localPosition = new Vector3(-2.1f + numberUnlocked%3 * 2.1f, -Mathf.Floor(numberUnlocked/3) * 2f + 1.2f, 1); ;
+        button.transform.localPosition = new Vector3(-2.1f + numberUnlocked%3 * 2.1f, -Mathf.Floor(numberUnlocked/3) * 2f + 1.2f, 1);
         print(numberUnlocked % 3);
     }
 
@@ -218,12 +218,12 @@ public class SelectCharacter : MonoBehaviour
     }
 
     /// <summary>
-    /// x is 0 for characters, 1 for weapons. The previous selection is restored before the random
-    /// button takes the pressed look.
+    /// charaWeapon is 0 for characters, 1 for weapons. The previous selection is restored before
+    /// the random button takes the pressed look.
     /// </summary>
-    public void RandomCharaWeapon(int x)
+    public void RandomCharaWeapon(int charaWeapon)
     {
-        if(x == 0)
+        if(charaWeapon == 0)
         {
             PlayerPrefs.SetInt("CharaRandom", 1);
             Characters[PlayerPrefs.GetInt("CharaCount")].GetComponent<Button>().interactable = true;
@@ -235,7 +235,7 @@ public class SelectCharacter : MonoBehaviour
             StartCoroutine("ShowRandoChara");
             selectionBorder[0].transform.position = randomCharaBtn.transform.position;
         }
-        else if (x == 1)
+        else if (charaWeapon == 1)
         {
             PlayerPrefs.SetInt("WeaponRandom", 1);
             Weapons[PlayerPrefs.GetInt("SwordCount")].GetComponent<Button>().interactable = true;

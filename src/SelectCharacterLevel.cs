@@ -224,10 +224,10 @@ public class SelectCharacterLevel : MonoBehaviour
             if (!data.WeaponUnlocked[i])
             {
                 ChangeButtonColor(Weapons[i].GetComponent<Image>(), -0.2f, -0.8f);
-                GameObject obj = Weapons[i].transform.GetChild(0).gameObject;
+                GameObject weaponObj = Weapons[i].transform.GetChild(0).gameObject;
 
-                obj.GetComponent<SpriteRenderer>().color = new Color(0, 0, 0);
-                obj.GetComponent<Animator>().enabled = false;
+                weaponObj.GetComponent<SpriteRenderer>().color = new Color(0, 0, 0);
+                weaponObj.GetComponent<Animator>().enabled = false;
             }
             else
             {
@@ -316,9 +316,9 @@ public class SelectCharacterLevel : MonoBehaviour
     /// 0 turns on random cycling for characters and 1 for weapons. Other values do nothing. The
     /// previously chosen item is first returned to its normal look.
     /// </summary>
-    public void RandomCharaWeapon(int x)
+    public void RandomCharaWeapon(int charaWeapon)
     {
-        if (x == 0)
+        if (charaWeapon == 0)
         {
             menuSounds.PlayButtonSound();
             PlayerPrefs.SetInt("CharaRandom", 1); // turns chara randomly each second
@@ -334,7 +334,7 @@ public class SelectCharacterLevel : MonoBehaviour
             randomCharaBtn.transform.GetChild(1).gameObject.SetActive(true);
             selectionBorder[0].SetActive(false);
         }
-        else if (x == 1)
+        else if (charaWeapon == 1)
         {
             menuSounds.PlayButtonSound();
             PlayerPrefs.SetInt("WeaponRandom", 1); // turns weapon randomly each second
