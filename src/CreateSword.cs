@@ -81,9 +81,9 @@ public class CreateSword : MonoBehaviour
         // Stored index into the character list; a saved value beyond the list throws on
         // Instantiate.
         itemCount = PlayerPrefs.GetInt("CharaCount");
-        GameObject prefab1 = Instantiate(Item[itemCount], new Vector3(), Quaternion.identity, this.gameObject.transform);
-        prefab1.transform.localPosition = new Vector3();
-        prefab1.transform.localRotation = Quaternion.identity;
+        GameObject prefab = Instantiate(Item[itemCount], new Vector3(), Quaternion.identity, this.gameObject.transform);
+        prefab.transform.localPosition = new Vector3();
+        prefab.transform.localRotation = Quaternion.identity;
 
     }
 
@@ -295,23 +295,23 @@ public class CreateSword : MonoBehaviour
         }
     }
 
-    public void ChangeUILayer(GameObject chara, int UI)
+    public void ChangeUILayer(GameObject chara, int sortingOrder)
     {
-        StartCoroutine(CoChangeUILayer(chara,UI));
+        StartCoroutine(CoChangeUILayer(chara,sortingOrder));
     }
 
     /// <summary>
     /// The sprites listed on the Flash component get the given sorting order after one fixed step,
     /// and turn black when hidden.
     /// </summary>
-    IEnumerator CoChangeUILayer(GameObject chara, int UI)
+    IEnumerator CoChangeUILayer(GameObject chara, int sortingOrder)
     {
         chara = chara.transform.GetChild(0).GetChild(0).gameObject;
         SpriteList = chara.GetComponent<Flash>().Sprites;
         yield return new WaitForFixedUpdate();
         for (int i = 0; i < SpriteList.Count; i++)
         {
-            SpriteList[i].GetComponent<SpriteRenderer>().sortingOrder = UI;
+            SpriteList[i].GetComponent<SpriteRenderer>().sortingOrder = sortingOrder;
             if (hidden)
             {
                 SpriteList[i].GetComponent<SpriteRenderer>().color = Color.black;

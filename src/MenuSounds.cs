@@ -179,18 +179,18 @@ public class MenuSounds : MonoBehaviour {
     /// <summary>
     /// The 0.1 s delays let these sounds follow the button click heard in the same frame.
     /// </summary>
-    public void PlayUnlockHighSound(int x)
+    public void PlayUnlockHighSound(int charaweapongem)
     {
-        StartCoroutine(CoPlayUnlockHighSound(x));
+        StartCoroutine(CoPlayUnlockHighSound(charaweapongem));
     }
 
-    IEnumerator CoPlayUnlockHighSound(int x)
+    IEnumerator CoPlayUnlockHighSound(int charaweapongem)
     {
         yield return new WaitForSeconds(0.1f);
         PlaySound(audi01, Unlock, 1.2f, 0.25f);
 
         yield return new WaitForSeconds(0.1f);
-        PlaySound(audi02, reward[x], 1, 0.25f);
+        PlaySound(audi02, reward[charaweapongem], 1, 0.25f);
 
     }
 
