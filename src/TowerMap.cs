@@ -26,13 +26,13 @@ public class TowerMap : MonoBehaviour
     int pallier;
     public int lvl;
     int numberFloors;
-    Vector3 pos01;
-    Vector3 pos02;
+    Vector3 markerTarget;
+    Vector3 floorsTarget;
 
-    AudioSource audi01;
+    AudioSource audi;
     void Start()
     {
-        audi01 = this.GetComponent<AudioSource>();
+        audi = this.GetComponent<AudioSource>();
         StartCoroutine(CoStart());
     }
 
@@ -233,29 +233,29 @@ public class TowerMap : MonoBehaviour
         Vector3 pos = new Vector3(marker.transform.localPosition.x, marker.transform.localPosition.y + 1, marker.transform.localPosition.z);
         yield return new WaitForSeconds(0.05f);
         // The volume is multiplied by the saved 0 or 1 sound setting; default 1 keeps it.
-        audi01.volume = audi01.volume * PlayerPrefs.GetInt("VolumeSound", 1);
-        audi01.Play();
-        pos01 = pos;
+        audi.volume = audi.volume * PlayerPrefs.GetInt("VolumeSound", 1);
+        audi.Play();
+        markerTarget = pos;
     }
 
     IEnumerator MoveDown()
     {
         Vector3 pos = new Vector3(UIFloor.transform.localPosition.x, UIFloor.transform.localPosition.y - 8, UIFloor.transform.localPosition.z);
         yield return new WaitForSeconds(0.3f);
-        pos02 = pos;
+        floorsTarget = pos;
     }
 
     // Update is called once per frame
     void Update()
     {
         // Vector3.zero means no target; a target at the origin would never be approached.
-        if (marker.transform.localPosition != pos01 && pos01 != Vector3.zero)
+        if (marker.transform.localPosition != markerTarget && markerTarget != Vector3.zero)
         {
-            marker.transform.localPosition = Vector3.Lerp(marker.transform.localPosition, pos01, .2f);
+            marker.transform.localPosition = Vector3.Lerp(marker.transform.localPosition, markerTarget, .2f);
         }
-        if (UIFloor.transform.localPosition != pos02 && pos02 != Vector3.zero)
+        if (UIFloor.transform.localPosition != floorsTarget && floorsTarget != Vector3.zero)
         {
-            UIFloor.transform.localPosition = Vector3.Lerp(UIFloor.transform.localPosition, pos02, .1f);
+            UIFloor.transform.localPosition = Vector3.Lerp(UIFloor.transform.localPosition, floorsTarget, .1f);
         }
     }
 }
