@@ -169,7 +169,7 @@ public class DataScript : MonoBehaviour
     private CloudSaveMode cloudSaveMode;
     private bool firstLoadFinished;
     private bool checkedGC;
-    private int fbTest;
+    private int fbInitTries;
 
     public int Gold
     {
@@ -788,11 +788,11 @@ public class DataScript : MonoBehaviour
     /// </summary>
     private IEnumerator ProgressBar()
     {
-        if (!FB.IsInitialized && fbTest < 5)
+        if (!FB.IsInitialized && fbInitTries < 5)
         {
             yield return new WaitForSeconds(0.5f);
             StartCoroutine(ProgressBar());
-            this.fbTest++;
+            this.fbInitTries++;
             yield break;
         }
         AsyncOperation asyncLoad = SceneManager.LoadSceneAsync(1);

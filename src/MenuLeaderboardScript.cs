@@ -37,7 +37,7 @@ public class MenuLeaderboardScript : MonoBehaviour {
 
         // GetComponent runs before the null check, so a missing "FriendsScores" object throws here
         // rather than skipping friends.
-        CreateDungeonScores cds = (CreateDungeonScores)GameObject.FindGameObjectWithTag("FriendsScores").GetComponent<CreateDungeonScores>();
+        CreateDungeonScores cds = GameObject.FindGameObjectWithTag("FriendsScores").GetComponent<CreateDungeonScores>();
         if(cds != null)
         {
             if (cds.cachedBestScores.Count > 0)
@@ -62,7 +62,7 @@ public class MenuLeaderboardScript : MonoBehaviour {
     }
     private void CreateBoard(string playerName, int playerScore, bool isPlayer, bool isFriend, int playerRank)
     {
-        GameObject tempBoard = Instantiate(Board) as GameObject;
+        GameObject tempBoard = Instantiate(Board);
         tempBoard.transform.parent = AllBoards.transform;
         // Rows step down 0.9 units per rank from y = 2, e.g. rank 3 sits at -0.7.
         tempBoard.transform.localPosition = new Vector3(0.1f, 2f - 0.9f * playerRank, 0f);
