@@ -9,12 +9,12 @@ public class MenuButtonScale : MonoBehaviour {
 
 	public Transform destination;
 	private MenuCamera cam;
-	private Button butn;
+	private Button button;
 
     private float IphoneXfix;
 
 	void Start () {
-		butn = GetComponent<Button> ();
+		button = GetComponent<Button> ();
 		cam = transform.root.GetComponent<MenuCamera> ();
 
         // Integer division: this is true only when height is at least twice the width, and the
@@ -42,15 +42,15 @@ public class MenuButtonScale : MonoBehaviour {
 		
 		// The button for the screen already shown is disabled, unless settings is open, where
 		// every tab stays usable.
-		if (cam.destination == destination.position && butn.interactable == true && !cam.settingsActive) 
+		if (cam.destination == destination.position && button.interactable == true && !cam.settingsActive) 
 		{
-			butn.interactable = false;	
+			button.interactable = false;	
 		} 
         else if(cam.destination != destination.position || cam.settingsActive)
         {
-            if(butn.interactable == false)
+            if(button.interactable == false)
             {
-                butn.interactable = true;
+                button.interactable = true;
             }
         }
 

@@ -39,7 +39,7 @@ public class Startgame : MonoBehaviour
     public SelectCharacter selectchara;
 
     DataScript data;
-    AudioAmbiance AAS;
+    AudioAmbiance music;
 
     int bestScoreTower;
     int bestScoreFloor;
@@ -55,13 +55,13 @@ public class Startgame : MonoBehaviour
 
     /// <summary>
     /// Waits briefly so the persistent data and ambiance objects exist before their tags are looked
-    /// up; data and AAS stay null until then.
+    /// up; data and music stay null until then.
     /// </summary>
     IEnumerator CoStart()
     {
         yield return new WaitForSeconds(0.07f);
         data = GameObject.FindGameObjectWithTag("gameData").GetComponent<DataScript>();
-        AAS = GameObject.FindGameObjectWithTag("AudioAmbiance").GetComponent<AudioAmbiance>();
+        music = GameObject.FindGameObjectWithTag("AudioAmbiance").GetComponent<AudioAmbiance>();
         Gold.text = data.Gold.ToString();
     }
 
@@ -168,7 +168,7 @@ public class Startgame : MonoBehaviour
         selectchara.StopShowRandoChara();
         selectchara.StopShowRandoWeapon();
         // Ambiance is faded out before the scene change.
-        AAS.VolDown(0, 0.001f);
+        music.VolDown(0, 0.001f);
         if(PlayerPrefs.GetInt("CharaRandom")>0)
         {
             // Stores an entry of the unlocked list, not the index; an empty list would make
