@@ -459,7 +459,7 @@ public class SelectCharacterLevel : MonoBehaviour
     /// The board is created once under the main camera and reused afterwards. The short wait keeps
     /// the releasing tap that opened it from closing it in Update right away.
     /// </summary>
-    IEnumerator setBoard(int chara, int num)
+    IEnumerator setBoard(int charaWeapon, int numberInList)
     {
         yield return new WaitForSeconds(0.07f);
         if (board == null)
@@ -475,9 +475,9 @@ public class SelectCharacterLevel : MonoBehaviour
         // closed with a tap.
         EventSyst.SetActive(false); // for level select
         
-        if (chara == 0) // if unlock chara panel
+        if (charaWeapon == 0) // if unlock chara panel
         {
-            CheckQuest quest = Characters[num].GetComponent<CheckQuest>(); // check quest script on chara
+            CheckQuest quest = Characters[numberInList].GetComponent<CheckQuest>(); // check quest script on chara
 
             // A goal of -1 hides the progress bar and counter, leaving only the quest text.
             if (quest.Goal == -1) // if goal is -1 we know the quest doesnt require it
@@ -496,9 +496,9 @@ public class SelectCharacterLevel : MonoBehaviour
 
             board.transform.GetChild(0).GetChild(1).GetComponent<TextMeshProUGUI>().text = quest.questString; // quest text
         }
-        else if (chara == 1) // if unlocking weapon panel
+        else if (charaWeapon == 1) // if unlocking weapon panel
         {
-            CheckQuest quest = Weapons[num].GetComponent<CheckQuest>(); // check quest script from weapon
+            CheckQuest quest = Weapons[numberInList].GetComponent<CheckQuest>(); // check quest script from weapon
 
             if (quest.Goal == -1) // if goal is -1
             {
