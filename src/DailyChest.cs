@@ -56,7 +56,7 @@ public class DailyChest : MonoBehaviour
 
     bool moveSide;
 
-    Vector3 vect;
+    Vector3 chestTarget;
     Camera cam;
     GameObject eventSyst;
     DataScript data;
@@ -168,19 +168,19 @@ public class DailyChest : MonoBehaviour
 
     void SetChestLimit()
     {
-        int j;
+        int difficulty;
         // IsQuestHard is raised by one on every opened chest and cleared when the hard chest
         // opens, so the value 4 marks the fourth chest in a streak.
         if (PlayerPrefs.GetInt("IsQuestHard", 0) == 4 && data.numberOfQuestCompleted > 4)
         {
-            j = 2;
+            difficulty = 2;
         }
         else
         {
             // Difficulty index into the Quest* lists: 2 is the hard tier, 1 is used for odd
             // completion counts above 4, and 0 otherwise. Every list must hold at least four
             // entries because index 3 is used for the first quest.
-            j = data.numberOfQuestCompleted > 4 && data.numberOfQuestCompleted % 2 != 0 ? 1: 0;
+            difficulty = data.numberOfQuestCompleted > 4 && data.numberOfQuestCompleted % 2 != 0 ? 1: 0;
         }
         StartCoroutine(SetChestGraphic());
 
@@ -189,80 +189,80 @@ public class DailyChest : MonoBehaviour
             if (data.numberOfQuestCompleted == 0)
             {
                 // Index 3 is used only for the travel quest before any quest has been completed.
-                j = 3;
+                difficulty = 3;
             }
-            chestMaxvalue = QuestMeters[j];
-            QuestText.text = Language.Get("TRAVEL_METERS").Replace("{0}", QuestMeters[j].ToString());
+            chestMaxvalue = QuestMeters[difficulty];
+            QuestText.text = Language.Get("TRAVEL_METERS").Replace("{0}", QuestMeters[difficulty].ToString());
         }
         else if (data.QuestSelected == 1)
         {
-            chestMaxvalue = QuestEnemy[j];
-            QuestText.text = Language.Get("DEFEAT_ENEMIES").Replace("{0}", QuestEnemy[j].ToString());
+            chestMaxvalue = QuestEnemy[difficulty];
+            QuestText.text = Language.Get("DEFEAT_ENEMIES").Replace("{0}", QuestEnemy[difficulty].ToString());
         }
         else if (data.QuestSelected == 2)
         {
-            chestMaxvalue = QuestPots[j];
-            QuestText.text = Language.Get("BREAK_POTS").Replace("{0}", QuestPots[j].ToString());
+            chestMaxvalue = QuestPots[difficulty];
+            QuestText.text = Language.Get("BREAK_POTS").Replace("{0}", QuestPots[difficulty].ToString());
         }
         else if (data.QuestSelected == 3)
         {
-            chestMaxvalue = QuestCoins[j];
-            QuestText.text = Language.Get("COLLECT_COINS").Replace("{0}", QuestCoins[j].ToString());
+            chestMaxvalue = QuestCoins[difficulty];
+            QuestText.text = Language.Get("COLLECT_COINS").Replace("{0}", QuestCoins[difficulty].ToString());
         }
         else if (data.QuestSelected == 4)
         {
-            chestMaxvalue = QuestReach[j];
-            QuestText.text = Language.Get("REACH_METERS").Replace("{0}", QuestReach[j].ToString());
+            chestMaxvalue = QuestReach[difficulty];
+            QuestText.text = Language.Get("REACH_METERS").Replace("{0}", QuestReach[difficulty].ToString());
         }
         else if (data.QuestSelected == 5)
         {
-            chestMaxvalue = QuestGoblin[j];
-            QuestText.text = Language.Get("DEFEAT_GOBLINS").Replace("{0}", QuestGoblin[j].ToString());
+            chestMaxvalue = QuestGoblin[difficulty];
+            QuestText.text = Language.Get("DEFEAT_GOBLINS").Replace("{0}", QuestGoblin[difficulty].ToString());
         }
         else if (data.QuestSelected == 6)
         {
-            chestMaxvalue = QuestBlob[j];
-            QuestText.text = Language.Get("DEFEAT_BLOBS").Replace("{0}", QuestBlob[j].ToString());
+            chestMaxvalue = QuestBlob[difficulty];
+            QuestText.text = Language.Get("DEFEAT_BLOBS").Replace("{0}", QuestBlob[difficulty].ToString());
         }
         else if (data.QuestSelected == 7)
         {
-            chestMaxvalue = QuestWizard[j];
-            QuestText.text = Language.Get("DEFEAT_WIZARDS").Replace("{0}", QuestWizard[j].ToString());
+            chestMaxvalue = QuestWizard[difficulty];
+            QuestText.text = Language.Get("DEFEAT_WIZARDS").Replace("{0}", QuestWizard[difficulty].ToString());
         }
         else if (data.QuestSelected == 8)
         {
-            chestMaxvalue = QuestBombs[j];
-            QuestText.text = Language.Get("DESTROY_BOMBS").Replace("{0}", QuestBombs[j].ToString());
+            chestMaxvalue = QuestBombs[difficulty];
+            QuestText.text = Language.Get("DESTROY_BOMBS").Replace("{0}", QuestBombs[difficulty].ToString());
         }
         else if (data.QuestSelected == 9)
         {
-            chestMaxvalue = QuestCoinsSingle[j];
-            QuestText.text = Language.Get("COLLECT_COINS_SINGLE").Replace("{0}", QuestCoinsSingle[j].ToString());
+            chestMaxvalue = QuestCoinsSingle[difficulty];
+            QuestText.text = Language.Get("COLLECT_COINS_SINGLE").Replace("{0}", QuestCoinsSingle[difficulty].ToString());
         }
         else if (data.QuestSelected == 10)
         {
-            chestMaxvalue = QuestKaktus[j];
-            QuestText.text = Language.Get("DEFEAT_KAKTUS").Replace("{0}", QuestKaktus[j].ToString());
+            chestMaxvalue = QuestKaktus[difficulty];
+            QuestText.text = Language.Get("DEFEAT_KAKTUS").Replace("{0}", QuestKaktus[difficulty].ToString());
         }
         else if (data.QuestSelected == 11)
         {
-            chestMaxvalue = QuestEnemiesSingle[j];
-            QuestText.text = Language.Get("DEFEAT_ENEMIES_SINGLE").Replace("{0}", QuestEnemiesSingle[j].ToString());
+            chestMaxvalue = QuestEnemiesSingle[difficulty];
+            QuestText.text = Language.Get("DEFEAT_ENEMIES_SINGLE").Replace("{0}", QuestEnemiesSingle[difficulty].ToString());
         }
         else if (data.QuestSelected == 12)
         {
-            chestMaxvalue = QuestPotsSingle[j];
-            QuestText.text = Language.Get("BREAK_POTS_SINGLE").Replace("{0}", QuestPotsSingle[j].ToString());
+            chestMaxvalue = QuestPotsSingle[difficulty];
+            QuestText.text = Language.Get("BREAK_POTS_SINGLE").Replace("{0}", QuestPotsSingle[difficulty].ToString());
         }
         else if (data.QuestSelected == 13)
         {
-            chestMaxvalue = QuestBombsSingle[j];
-            QuestText.text = Language.Get("DESTROY_BOMBS_SINGLE").Replace("{0}", QuestBombsSingle[j].ToString());
+            chestMaxvalue = QuestBombsSingle[difficulty];
+            QuestText.text = Language.Get("DESTROY_BOMBS_SINGLE").Replace("{0}", QuestBombsSingle[difficulty].ToString());
         }
         else if (data.QuestSelected == 14)
         {
-            chestMaxvalue = QuestEnemiesHole[j];
-            QuestText.text = Language.Get("THROW_HOLE").Replace("{0}", QuestEnemiesHole[j].ToString());
+            chestMaxvalue = QuestEnemiesHole[difficulty];
+            QuestText.text = Language.Get("THROW_HOLE").Replace("{0}", QuestEnemiesHole[difficulty].ToString());
         }
 
 
@@ -367,23 +367,23 @@ public class DailyChest : MonoBehaviour
                 data.CurrentQuestCounter = 0;
                 data.completedOneQuest = true;
                 data.Save();
-                int k;
+                int difficulty;
                 if(data.numberOfQuestCompleted <= 4 || data.numberOfQuestCompleted % 2 == 0 )
                 {
-                    k = 0;
+                    difficulty = 0;
                 }
                 else
                 {
-                    k = 1;
+                    difficulty = 1;
                 }
-                data.dailyChestFillup = QuestMeters[k];
+                data.dailyChestFillup = QuestMeters[difficulty];
             }
         }
         valueNow = data.dailyChestFillup;
 
         // dailyChestFillup counts down the amount still needed, so the bar shows the done
         // fraction: max 500 with 120 left gives 380/500 = 0.76.
-        slider.fillAmount = (chestMaxvalue - valueNow) / (float)chestMaxvalue;
+        slider.fillAmount = (chestMaxvalue - valueNow) / chestMaxvalue;
         // Quests 4, 9, 11, 12 and 13 are single-run goals. They show a best result instead of a
         // running total, and ReduceValue handles them differently.
         if (data.QuestSelected == 4 || data.QuestSelected == 9 || data.QuestSelected == 11 || data.QuestSelected == 12 || data.QuestSelected == 13)
@@ -598,7 +598,7 @@ public class DailyChest : MonoBehaviour
         StartCoroutine("ReduceNumber");
     }
 
-    int i = 1;
+    int step = 1;
     IEnumerator ReduceNumber()
     {
         if (data.dailyChestFillup < valueNow)
@@ -609,25 +609,25 @@ public class DailyChest : MonoBehaviour
             // and the branch below snaps it back.
             if (valueNow - data.dailyChestFillup > 300)
             {
-                i = 80;
+                step = 80;
             }
             else if (valueNow - data.dailyChestFillup > 100)
             {
-                i = 20;
+                step = 20;
             }
             else if (valueNow - data.dailyChestFillup > 50)
             {
-                i = 10;
+                step = 10;
             }
             else if (valueNow - data.dailyChestFillup > 30)
             {
-                i = 3;
+                step = 3;
             }
             else
             {
-                i = 1;
+                step = 1;
             }
-            valueNow = valueNow - i;
+            valueNow = valueNow - step;
 
             if (data.QuestSelected == 4 || data.QuestSelected == 9 || data.QuestSelected == 11 || data.QuestSelected == 12 || data.QuestSelected == 13)
             {
@@ -639,7 +639,7 @@ public class DailyChest : MonoBehaviour
                 tillChest.text = (chestMaxvalue - valueNow).ToString() + "/" + (chestMaxvalue);
             }
 
-            slider.fillAmount = (chestMaxvalue - valueNow) / (float)chestMaxvalue;
+            slider.fillAmount = (chestMaxvalue - valueNow) / chestMaxvalue;
             yield return new WaitForFixedUpdate();
             // Restarts itself each physics step until valueNow reaches the stored value.
             StartCoroutine("ReduceNumber");
@@ -825,7 +825,7 @@ public class DailyChest : MonoBehaviour
         eventSyst.SetActive(false);
         // The chest flies to a point 50 units in front of the camera and one unit higher. Update
         // moves it there while gothere is set.
-        vect = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
+        chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
         grad.gameObject.SetActive(true);
         gothere = true;
         chestReady = true;
@@ -962,10 +962,10 @@ public class DailyChest : MonoBehaviour
 
         // Lerping 10% per frame moves the chest ever closer without reaching the target exactly,
         // so the position test stays true and gothere keeps the motion running.
-        if (chest.transform.position != vect && transform.localScale != Chestscale && gothere)
+        if (chest.transform.position != chestTarget && transform.localScale != Chestscale && gothere)
         {
             chest.transform.localScale = Vector3.Lerp(chest.transform.localScale, Chestscale, 0.1f);
-            chest.transform.position = Vector3.Lerp(chest.transform.position, vect, 0.1f);
+            chest.transform.position = Vector3.Lerp(chest.transform.position, chestTarget, 0.1f);
         }
 
         // Only the first tap after OpenChest reaches the opening branch of Rumble. Later taps up
@@ -1016,7 +1016,7 @@ public class DailyChest : MonoBehaviour
 
             // The shake is centred on the chest's target point, not on the camera, and ends by
             // snapping the chest back onto it.
-            Vector3 originalCamPos = vect;
+            Vector3 originalCamPos = chestTarget;
 
             while (elapsed < duration)
             {
@@ -1038,7 +1038,7 @@ public class DailyChest : MonoBehaviour
                 yield return null;
             }
             yield return new WaitForSeconds(0.3f);
-            chest.transform.position = vect;
+            chest.transform.position = chestTarget;
         }
     }
 
@@ -1123,7 +1123,7 @@ public class DailyChest : MonoBehaviour
         Timer.SetActive(false);
         Filler.SetActive(true);
         valueNow = data.dailyChestFillup;
-        slider.fillAmount = (chestMaxvalue - valueNow) / (float)chestMaxvalue;
+        slider.fillAmount = (chestMaxvalue - valueNow) / chestMaxvalue;
         backupChest.SetActive(true);
         if (data.QuestSelected == 4 || data.QuestSelected == 9 || data.QuestSelected == 11 || data.QuestSelected == 12 || data.QuestSelected == 13)
         {
