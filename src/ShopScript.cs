@@ -69,7 +69,7 @@ public class ShopScript : MonoBehaviour
     int numberRumble;
     float CharaOrWeapon;
 
-    Vector3 vect;
+    Vector3 chestTarget;
     public GameObject reward;
     public Vector3 Chestscale;
     Animator animChest;
@@ -145,13 +145,13 @@ public class ShopScript : MonoBehaviour
 
         data.Save();
 
-        // a indexes RewardGot and ListOfDailyRewards and is capped at 5, so from the sixth claim
-        // onward the last reward slot repeats.
-        int a = data.numberOfDailyRewardGot;
+        // rewardIndex indexes RewardGot and ListOfDailyRewards and is capped at 5, so from the
+        // sixth claim onward the last reward slot repeats.
+        int rewardIndex = data.numberOfDailyRewardGot;
 
-        if (a > 5)
+        if (rewardIndex > 5)
         {
-            a = 5;
+            rewardIndex = 5;
         }
 
         for (int i = 0; i < RewardGot.Count; i++)
@@ -159,40 +159,40 @@ public class ShopScript : MonoBehaviour
             RewardGot[i].SetActive(false);
         }
 
-        // b is capped at 6, one higher than a, so the TODAY and TOMORROW labels can reach past the
-        // last fixed day.
-        int b = data.numberOfDailyRewardGot;
+        // dayIndex is capped at 6, one higher than rewardIndex, so the TODAY and TOMORROW labels
+        // can reach past the last fixed day.
+        int dayIndex = data.numberOfDailyRewardGot;
 
-        if (b > 6)
+        if (dayIndex > 6)
         {
-            b = 6;
+            dayIndex = 6;
         }
 
         for (int i = 0; i < RewardDay.Count; i++)
         {
             // Once every day has been claimed and the next claim is still waiting, the last slot
-            // reads TOMORROW, because the capped b no longer moves.
-            if (i == b - 1 && i == RewardDay.Count - 1 && data.LastLogin < data.nextDailyReward)
+            // reads TOMORROW, because the capped dayIndex no longer moves.
+            if (i == dayIndex - 1 && i == RewardDay.Count - 1 && data.LastLogin < data.nextDailyReward)
             {
                 RewardDay[i].text = Language.Get("TOMORROW");
                 RewardDay[i].transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = Language.Get("TOMORROW");
             }
-            else if (i == b && data.LastLogin > data.nextDailyReward)
+            else if (i == dayIndex && data.LastLogin > data.nextDailyReward)
             {
                 RewardDay[i].text = Language.Get("TODAY");
                 RewardDay[i].transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = Language.Get("TODAY");
             }
-            else if (i == b + 1 && data.LastLogin > data.nextDailyReward)
+            else if (i == dayIndex + 1 && data.LastLogin > data.nextDailyReward)
             {
                 RewardDay[i].text = Language.Get("TOMORROW");
                 RewardDay[i].transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = Language.Get("TOMORROW");
             }
-            else if (i == b - 1 && data.LastLogin < data.nextDailyReward)
+            else if (i == dayIndex - 1 && data.LastLogin < data.nextDailyReward)
             {
                 RewardDay[i].text = Language.Get("TODAY");
                 RewardDay[i].transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = Language.Get("TODAY");
             }
-            else if (i == b && data.LastLogin < data.nextDailyReward)
+            else if (i == dayIndex && data.LastLogin < data.nextDailyReward)
             {
                 RewardDay[i].text = Language.Get("TOMORROW");
                 RewardDay[i].transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = Language.Get("TOMORROW");
@@ -210,20 +210,20 @@ public class ShopScript : MonoBehaviour
         }
 
         // Marks every day already claimed. The cap of 5 keeps the index inside RewardGot.
-        if (a > 0)
+        if (rewardIndex > 0)
         {
-            for (int i = 0; i < a; i++)
+            for (int i = 0; i < rewardIndex; i++)
             {
                 RewardGot[i].SetActive(true);
             }
         }
 
-        RewardTextButton.text = data.ListOfDailyRewards[a].ToString();
-        RewardTextButton.transform.GetChild(0).GetComponent<Text>().text = data.ListOfDailyRewards[a].ToString();
-        RewardTextChest.text = "x" + data.ListOfDailyRewards[a].ToString();
+        RewardTextButton.text = data.ListOfDailyRewards[rewardIndex].ToString();
+        RewardTextButton.transform.GetChild(0).GetComponent<Text>().text = data.ListOfDailyRewards[rewardIndex].ToString();
+        RewardTextChest.text = "x" + data.ListOfDailyRewards[rewardIndex].ToString();
         // Places the selection marker on the current day. The small negative z keeps it in front
         // of the day sprite.
-        RewardSelected.transform.position = RewardGot[a].transform.position + new Vector3(0, 0, -1);
+        RewardSelected.transform.position = RewardGot[rewardIndex].transform.position + new Vector3(0, 0, -1);
 
         // Before nextDailyReward the daily chest is greyed out and a countdown runs. After it, the
         // chest is only enabled when ironSource has a rewarded video loaded and the "DailyReward"
@@ -259,8 +259,8 @@ public class ShopScript : MonoBehaviour
 
     IEnumerator TimerDailyReward()
     {
-        int tim = System.DateTime.Now.Hour * 3600 + System.DateTime.Now.Minute * 60 + System.DateTime.Now.Second;
-        int diff = 86400 - tim;
+        int secondsNow = System.DateTime.Now.Hour * 3600 + System.DateTime.Now.Minute * 60 + System.DateTime.Now.Second;
+        int diff = 86400 - secondsNow;
 
         int HoursLeft = diff / 3600;
         int MinutesLeft = (diff / 60) - (HoursLeft * 60);
@@ -723,11 +723,12 @@ public class ShopScript : MonoBehaviour
             }
         }
 
-        // Eases the chest 10% of the way toward vect each frame while an opening is in progress.
-        if (chest.transform.position != vect && transform.localScale != Chestscale && gothere == true)
+        // Eases the chest 10% of the way toward chestTarget each frame while an opening is in
+        // progress.
+        if (chest.transform.position != chestTarget && transform.localScale != Chestscale && gothere == true)
         {
             chest.transform.localScale = Vector3.Lerp(chest.transform.localScale, Chestscale, 0.1f);
-            chest.transform.position = Vector3.Lerp(chest.transform.position, vect, 0.1f);
+            chest.transform.position = Vector3.Lerp(chest.transform.position, chestTarget, 0.1f);
         }
 
         // Counts taps while a chest is ready. The first tap opens it, and the count is capped so
@@ -1255,9 +1256,8 @@ public class ShopScript : MonoBehaviour
 
         if (FB.IsInitialized)
         {
-            string event_name2 = "Character_gacha_shop";
             FB.LogAppEvent(
-            event_name2,
+            event_name,
             null,
             new Dictionary<string, object>
             {
@@ -1279,9 +1279,8 @@ public class ShopScript : MonoBehaviour
 
         if (FB.IsInitialized)
         {
-            string event_name2 = "Weapon_gacha_shop";
             FB.LogAppEvent(
-            event_name2,
+            event_name,
             null,
             new Dictionary<string, object>
             {
@@ -1302,9 +1301,8 @@ public class ShopScript : MonoBehaviour
 
         if (FB.IsInitialized)
         {
-            string event_name2 = "Character_equip";
             FB.LogAppEvent(
-            event_name2,
+            event_name,
             null,
             new Dictionary<string, object>
             {
@@ -1324,9 +1322,8 @@ public class ShopScript : MonoBehaviour
 
         if (FB.IsInitialized)
         {
-            string event_name2 = "Weapon_equip";
             FB.LogAppEvent(
-            event_name2,
+            event_name,
             null,
             new Dictionary<string, object>
             {
@@ -1412,7 +1409,7 @@ public class ShopScript : MonoBehaviour
 
             // Moves the chest 50 units in front of the camera. Non-gold chests sit one unit
             // higher.
-            vect = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50);
+            chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50);
             gothere = true;
             chestReady = true;
         }
@@ -1426,7 +1423,7 @@ public class ShopScript : MonoBehaviour
             board.transform.GetChild(0).gameObject.SetActive(false);
             chest.transform.GetChild(1).gameObject.SetActive(true);
 
-            vect = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
+            chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
             gothere = true;
             chestReady = true;
         }
@@ -1495,14 +1492,14 @@ public class ShopScript : MonoBehaviour
 
             if (PriceType == 2)
             {
-                vect = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
+                chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
             }
             else
             {
-                vect = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50);
+                chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50);
             }
 
-            Vector3 originalCamPos = vect;
+            Vector3 originalCamPos = chestTarget;
 
             while (elapsed < duration)
             {
@@ -1529,7 +1526,7 @@ public class ShopScript : MonoBehaviour
 
             // Snaps the chest back to its resting spot after the shake so random offsets do not
             // build up.
-            chest.transform.position = vect;
+            chest.transform.position = chestTarget;
         }
     }
 
