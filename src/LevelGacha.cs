@@ -50,7 +50,7 @@ public class LevelGacha : MonoBehaviour
     bool chestReady;
     int numberRumble;
     float CharaOrWeapon;
-	Vector3 vect;
+	Vector3 chestTarget;
 
     public int Price;
     public int PriceType;
@@ -256,10 +256,10 @@ public class LevelGacha : MonoBehaviour
 
 
         //le fond de coffre monte
-		if (chest.transform.position != vect && transform.localScale != Chestscale && gothere == true)
+		if (chest.transform.position != chestTarget && transform.localScale != Chestscale && gothere == true)
         {
             chest.transform.localScale = Vector3.Lerp(chest.transform.localScale, Chestscale, .1f);
-            chest.transform.position = Vector3.Lerp(chest.transform.position, vect, .1f);
+            chest.transform.position = Vector3.Lerp(chest.transform.position, chestTarget, .1f);
         }
 
 
@@ -306,7 +306,7 @@ public class LevelGacha : MonoBehaviour
 
                 // The target is 50 units in front of the camera. Update eases the chest toward it
                 // while gothere is set.
-                vect = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50f);
+                chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50f);
                 gothere = true;
                 // chestReady switches taps from the buy and close handling to shaking the chest.
                 chestReady = true;
@@ -917,12 +917,12 @@ public class LevelGacha : MonoBehaviour
         }
 
         menuSounds.PlayTapSound();
-        vect = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50f);
+        chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50f);
         chest.transform.localScale = Chestscale;
         float elapsed = 0.0f;
         // The shake offsets from the resting target, not from the current position, so the chest
         // cannot drift.
-        Vector3 originalCamPos = vect;
+        Vector3 originalCamPos = chestTarget;
         while (elapsed < duration)
         {
             elapsed += Time.deltaTime;
@@ -939,7 +939,7 @@ public class LevelGacha : MonoBehaviour
         }
         yield return new WaitForSeconds(0.3f);
         // The chest is snapped back to the exact target after the shake.
-        chest.transform.position = vect;
+        chest.transform.position = chestTarget;
     }
 
     IEnumerator CloseBoard()

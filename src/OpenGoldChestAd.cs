@@ -20,7 +20,7 @@ public class OpenGoldChestAd : MonoBehaviour
     private bool rewardGot;
     private bool moveSide;
     private bool waiting;
-    private Vector3 vect;
+    private Vector3 chestTarget;
     public GameObject eventSyst;
     private Camera cam;
     private MenuSounds menuSounds;
@@ -62,10 +62,10 @@ public class OpenGoldChestAd : MonoBehaviour
         // GoAway switches it back on.
         if ( eventSyst != null) { eventSyst.SetActive(false);  }
 
-        // The chest is placed 50 units in front of the camera so it shows over the menu; vect sits
-        // one unit higher and is the target the chest glides to in Update.
+        // The chest is placed 50 units in front of the camera so it shows over the menu;
+        // chestTarget sits one unit higher and is the target the chest glides to in Update.
         chest.transform.position = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50);
-        vect = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
+        chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
         grad.gameObject.SetActive(true);
         
         // Child 2 is shown while the chest waits for taps; Rumble hides it and shows child 1 once
@@ -177,12 +177,12 @@ public class OpenGoldChestAd : MonoBehaviour
             StartCoroutine(GoAway());
         }
 
-        // The chest eases 10% of the remaining distance toward vect and Chestscale each frame, so
-        // it slows as it nears the target.
-        if (chest.transform.position != vect && chest.transform.localScale != Chestscale && gothere)
+        // The chest eases 10% of the remaining distance toward chestTarget and Chestscale each
+        // frame, so it slows as it nears the target.
+        if (chest.transform.position != chestTarget && chest.transform.localScale != Chestscale && gothere)
         {
             chest.transform.localScale = Vector3.Lerp(chest.transform.localScale, Chestscale, 0.1f);
-            chest.transform.position = Vector3.Lerp(chest.transform.position, vect, 0.1f);
+            chest.transform.position = Vector3.Lerp(chest.transform.position, chestTarget, 0.1f);
         }
 
 
@@ -241,7 +241,7 @@ public class OpenGoldChestAd : MonoBehaviour
         {
             menuSounds.PlayTapSound();
             float elapsed = 0.0f;
-            Vector3 originalCamPos = vect;
+            Vector3 originalCamPos = chestTarget;
 
             while (elapsed < duration)
             {
@@ -258,9 +258,9 @@ public class OpenGoldChestAd : MonoBehaviour
                 yield return null;
             }
             yield return new WaitForSeconds(0.3f);
-            // The chest is put back exactly on vect because the random offsets leave it
+            // The chest is put back exactly on chestTarget because the random offsets leave it
             // off-centre.
-            chest.transform.position = vect;
+            chest.transform.position = chestTarget;
         }
     }
 
