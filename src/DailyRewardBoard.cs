@@ -90,8 +90,7 @@ public class DailyRewardBoard : MonoBehaviour
             }
             data.numberOfDailyRewardGot++;
             // Stored as UTC ticks so the countdown survives restarts and time zone changes.
-            DateTime n = DateTime.UtcNow.AddMinutes(timeToSet);
-            data.nextDailyReward = n.Ticks;
+            data.nextDailyReward = DateTime.UtcNow.AddMinutes(timeToSet).Ticks;
             openDailyChestScript.wait = timeToSet;
             data.Save();
             // Restarts the countdown, since the earlier timer stopped when it showed READY.
@@ -127,16 +126,9 @@ public class DailyRewardBoard : MonoBehaviour
     /// <summary>
     /// Packs a date into decimal digits, for example 2024-03-05 14:07:09 gives 20240305140709.
     /// </summary>
-    private long GetDateAsInt(int y, int m, int d, int h, int min, int s)
+    private long GetDateAsInt(int year, int month, int day, int hour, int minute, int second)
     {
-        int num1 = y;
-        int num2 = m;
-        int num3 = d;
-        int num4 = h;
-        int num5 = min;
-        int num6 = s;
-        long num = (long)num1 * 10000000000L + (long)num2 * 100000000L + (long)num3 * 1000000L + (long)num4 * 10000L + (long)num5 * 100L + (long)num6;
-        return num;
+        return year * 10000000000L + month * 100000000L + day * 1000000L + hour * 10000L + minute * 100L + second;
     }
 
     private void Update()
