@@ -149,14 +149,14 @@ public class Calculate_Unlocks : MonoBehaviour
         DuplicateEpic = 0;
 
         // Flags are cleared, not removed, so pool sizes stay the same across runs.
-        CLEARList(CWCommon);
-        CLEARList(CWEpic);
-        CLEARList(CWLegendary);
+        ClearList(CWCommon);
+        ClearList(CWEpic);
+        ClearList(CWLegendary);
 
         StartCoroutine(UnlockAll());
     }
 
-    void CLEARList(List<bool> list)
+    void ClearList(List<bool> list)
     {
         for (int i = 0; i < list.Count; i++)
         {
