@@ -13,9 +13,9 @@ public class MovingHazard : MonoBehaviour {
     public float speed;
     public float wait;
     public GameObject hazard;
-    private GameObject Hazard;
+    private GameObject movingPart;
     public List<GameObject> points;
-    int h;
+    int targetPoint;
     bool done;
     
 	private Rigidbody2D rb2d;
@@ -23,15 +23,15 @@ public class MovingHazard : MonoBehaviour {
     // Use this for initialization
 	void Start () 
 	{
-        h = 1;
-        GameObject hold = (GameObject)Instantiate(hazard, points[0].transform.position, Quaternion.identity);
+        targetPoint = 1;
+        GameObject hold = Instantiate(hazard, points[0].transform.position, Quaternion.identity);
         hold.transform.localScale = transform.localScale * 0.9f;
 
         // The prefab must have at least two children; the second is the moving part and needs a
         // Rigidbody2D.
-        Hazard = hold.transform.GetChild(1).gameObject;
+        movingPart = hold.transform.GetChild(1).gameObject;
 
-		rb2d = Hazard.GetComponent<Rigidbody2D> ();
+		rb2d = movingPart.GetComponent<Rigidbody2D> ();
 
         for (int i = 0; i < points.Count; i++)
         {
@@ -46,12 +46,12 @@ public class MovingHazard : MonoBehaviour {
     {
         if (translate)
         {
-            if (Hazard.transform.position != points[h].transform.position)
+            if (movingPart.transform.position != points[targetPoint].transform.position)
             {
                 // Step is speed / 100 plus deltaTime, so the hazard moves even when speed is 0.
-                Hazard.transform.position = Vector3.MoveTowards(Hazard.transform.position, points[h].transform.position, speed / 100f + Time.deltaTime);
+                movingPart.transform.position = Vector3.MoveTowards(movingPart.transform.position, points[targetPoint].transform.position, speed / 100f + Time.deltaTime);
             }
-            else if (Hazard.transform.position == points[h].transform.position && !done && !done)
+            else if (movingPart.transform.position == points[targetPoint].transform.position && !done)
             {
                 // done keeps a new Wait from starting each physics step while the current pause
                 // runs.
@@ -75,11 +75,11 @@ public class MovingHazard : MonoBehaviour {
     {
         done = true;
         yield return new WaitForSeconds(wait);
-        h++;
+        targetPoint++;
         // Wraps to the first point, so the path loops.
-        if (h >= points.Count)
+        if (targetPoint >= points.Count)
         {
-            h = 0;
+            targetPoint = 0;
         }
         done = false;
     }
