@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Flame trap. Cactus.flame being true means the flame is off. flameStone spits fire along the
+/// Flame trap. Cactus.flame being true means the flame burns. flameStone spits fire along the
 /// flames list, otherwise the flame grows and shrinks on a timer.
 /// </summary>
 public class FlameScript : MonoBehaviour {
@@ -62,8 +62,8 @@ public static float soundMultiplier;
 		if(!flameStone) {
 				if(!flameMove) {
 					if(startUp) {
-					// startUp sets flame to false (on) so the first ChangeSize or Fire turns it
-					// off, and the reverse.
+					// startUp sets flame to false (off) so the first ChangeSize or Fire turns it
+					// on, and the reverse.
 					transform.GetComponent<Cactus>().flame = false;
 					}
 					else {
@@ -152,10 +152,10 @@ public static float soundMultiplier;
 		StartCoroutine(ChangeSize());
     }
 	
-	IEnumerator flameON (float tim, bool onoff) {
+	IEnumerator flameON (float delay, bool on) {
 		// A zero delay sets the flag in the same frame.
-		if(tim > 0)
-		yield return new WaitForSeconds(tim);
-		transform.GetComponent<Cactus>().flame = onoff;
+		if(delay > 0)
+		yield return new WaitForSeconds(delay);
+		transform.GetComponent<Cactus>().flame = on;
 	}
 }
