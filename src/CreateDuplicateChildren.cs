@@ -12,13 +12,13 @@ public class CreateDuplicateChildren : MonoBehaviour
         {
             for(int j = 0; j < 3; j++)
             {
-                GameObject stem = list[i];
+                GameObject source = list[i];
                 // The source is disabled while copying so the copies start inactive, then
                 // re-enabled.
-                stem.SetActive(false);
-                GameObject child = Instantiate(stem, transform);
+                source.SetActive(false);
+                GameObject child = Instantiate(source, transform);
                 child.name = list[i].name;
-                stem.SetActive(true);
+                source.SetActive(true);
             }
         }
         

@@ -140,16 +140,16 @@ public class CreateEnemy : MonoBehaviour
 
         // No free copy in the pool, so a new one is created under the list and joins the pool for
         // later reuse.
-        GameObject prefab = Instantiate(enemy, transform.position, Quaternion.identity, containList.transform);
-        prefab.name = enemy.name;
-        prefab.transform.localScale = transform.localScale;
+        GameObject copy = Instantiate(enemy, transform.position, Quaternion.identity, containList.transform);
+        copy.name = enemy.name;
+        copy.transform.localScale = transform.localScale;
         if (transform.root.localScale.x < 0)
         {
-            prefab.transform.localScale = new Vector3(-transform.localScale.x, transform.localScale.y, transform.localScale.z);
+            copy.transform.localScale = new Vector3(-transform.localScale.x, transform.localScale.y, transform.localScale.z);
         }
         if (!OtherChoice)
         {
-            prefab.transform.localScale = prefab.transform.localScale * multi;
+            copy.transform.localScale = copy.transform.localScale * multi;
         }
     }
 }
