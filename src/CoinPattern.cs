@@ -55,10 +55,10 @@ public class CoinPattern : MonoBehaviour
         {
             if (coins.Count > 0)
             {
-                int a = coins[Random.Range(0, coins.Count)];
-                CoinsCluster[a].SetActive(true);
+                int spot = coins[Random.Range(0, coins.Count)];
+                CoinsCluster[spot].SetActive(true);
                 // Removing the chosen index stops the same spot being picked twice.
-                coins.Remove(a);
+                coins.Remove(spot);
             }
 
             if (coins.Count == 0)

@@ -7,19 +7,19 @@ using UnityEngine;
 public class InfiniteDungeon : MonoBehaviour
 {
     public List<GameObject> InfiniteDungeons;
-    int number;
+    int spawnedCount;
     // Start is called before the first frame update
     void Start()
     {
         Instantiate(InfiniteDungeons[0], transform.position, Quaternion.identity, transform);
-        number++;
+        spawnedCount++;
     }
 
     public void OneMoreDungeon()
     {
         // After every entry has been used the list starts over from the first.
-        Instantiate(InfiniteDungeons[number % InfiniteDungeons.Count], transform.position, Quaternion.identity, transform);
-        number++;
+        Instantiate(InfiniteDungeons[spawnedCount % InfiniteDungeons.Count], transform.position, Quaternion.identity, transform);
+        spawnedCount++;
     }
 
 
