@@ -13,21 +13,21 @@ namespace BlendModes
       if ( Application.isEditor && renderMode == RenderMode.Framebuffer )
         renderMode = RenderMode.Grab;
 
-      var blendMataterial = new BlendMaterial( objectType, renderMode, blendMode );
+      var blendMaterial = new BlendMaterial( objectType, renderMode, blendMode );
       // Overlay, MeshDefault and ParticleDefault always get a new material and are never reused
       // from the cache, so they are not kept in it either.
       var reusable = renderMode != RenderMode.Overlay && objectType != ObjectType.MeshDefault && objectType != ObjectType.ParticleDefault;
-      if ( reusable && cachedMaterials.Exists( m => m.IsEqual( blendMataterial ) ) )
-        return cachedMaterials.Find( m => m.IsEqual( blendMataterial ) ).Material;
+      if ( reusable && cachedMaterials.Exists( m => m.IsEqual( blendMaterial ) ) )
+        return cachedMaterials.Find( m => m.IsEqual( blendMaterial ) ).Material;
 
       // A passed shader wins; otherwise the path is built from enum names, e.g.
       // "BlendModes/MeshDefault/Grab".
       var material = new Material( shader ? shader : Resources.Load<Shader>( string.Format( "BlendModes/{0}/{1}", objectType, renderMode ) ) );
       material.hideFlags = HideFlags.HideAndDontSave;
       material.EnableKeyword( "Bm" + blendMode );
-      blendMataterial.Material = material;
+      blendMaterial.Material = material;
       if ( reusable )
-        cachedMaterials.Add( blendMataterial );
+        cachedMaterials.Add( blendMaterial );
 
       return material;
     }
