@@ -55,7 +55,7 @@ public class DetectLowEnd : MonoBehaviour {
             {
                 // Average fps over the window, e.g. 25 frames in 1.02 s gives about 24.5, which is
                 // below 30 and so flags the device.
-                m_lastFramerate = (float)m_frameCounter / m_timeCounter;
+                m_lastFramerate = m_frameCounter / m_timeCounter;
                 m_frameCounter = 0;
                 m_timeCounter = 0.0f;
                 numbCheck++;
