@@ -15,7 +15,7 @@ public class ChangeColorGradient : MonoBehaviour
 
 
 
-    int c; // Aktuelle Farbe
+    int colorIndex; // Aktuelle Farbe
     float newLimit = 50; // Abstand bis zur nächsten Farbänderung, wird nach jedem Durchlauf grösser
     SpriteRenderer sprt;
     HighScore gen;
@@ -57,10 +57,10 @@ public class ChangeColorGradient : MonoBehaviour
     {
         if (transform.position.y > Limit)
         {
-            c++;
-            if (c >= listColors.Count) // um nicht aus dem Array zu fallen die Indexnummer zurück setzen.
+            colorIndex++;
+            if (colorIndex >= listColors.Count) // um nicht aus dem Array zu fallen die Indexnummer zurück setzen.
             {
-                c = 0;
+                colorIndex = 0;
                 if (newLimit == 50 )
                 {
                     newLimit = 60;
@@ -70,7 +70,7 @@ public class ChangeColorGradient : MonoBehaviour
                     newLimit = 80;
                 }
             }
-            StartCoroutine(ChangeColor(listColors[c]));
+            StartCoroutine(ChangeColor(listColors[colorIndex]));
             Limit += newLimit;
         }
         yield return new WaitForSeconds(0.5f);
