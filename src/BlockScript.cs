@@ -66,7 +66,7 @@ public class BlockScript : MonoBehaviour
             }
 
         }
-        StartCoroutine(Disapear());
+        StartCoroutine(Disappear());
         for (int i = 0; i < transform.childCount; i++)
         {
             if (transform.GetChild(i).tag == "Hole")
@@ -99,7 +99,7 @@ public class BlockScript : MonoBehaviour
     /// Checks once a second; once the player is more than 17 units above, the block hides itself
     /// and moves the shared EmptyFloor, with BG[1] sprites, into its place.
     /// </summary>
-    IEnumerator Disapear()
+    IEnumerator Disappear()
     {
         yield return new WaitForSeconds(1);
         if (PlayerScript._PlayerInstance.transform.position.y - transform.position.y > 17)
@@ -112,6 +112,6 @@ public class BlockScript : MonoBehaviour
 
             yield break;
         }
-        StartCoroutine(Disapear());
+        StartCoroutine(Disappear());
     }
 }

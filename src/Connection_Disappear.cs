@@ -9,10 +9,10 @@ public class Connection_Disappear : MonoBehaviour
 {
     private void Start()
     {
-        StartCoroutine(Disapear());
+        StartCoroutine(Disappear());
     }
 
-    IEnumerator Disapear()
+    IEnumerator Disappear()
     {
         yield return new WaitForSeconds(1f);
         
@@ -24,6 +24,6 @@ public class Connection_Disappear : MonoBehaviour
             yield break;
         }
 
-        StartCoroutine(Disapear());
+        StartCoroutine(Disappear());
     }
 }
