@@ -126,15 +126,15 @@ public class PlayerScript : MonoBehaviour
         UImask = 1 << LayerMask.NameToLayer("UI");
         if (TrailGroupObj != null)
         {
-            TrailGroup = (GameObject)Instantiate(TrailGroupObj);
+            TrailGroup = Instantiate(TrailGroupObj);
         }
         if (particleLaunchObj != null)
         {
-            particleLaunch = (GameObject)Instantiate(particleLaunchObj);
+            particleLaunch = Instantiate(particleLaunchObj);
         }
         if (particleDeathObj != null)
         {
-            particleDeath = (GameObject)Instantiate(particleDeathObj);
+            particleDeath = Instantiate(particleDeathObj);
         }
         data = GameObject.FindGameObjectWithTag("gameData").GetComponent<DataScript>();
 
@@ -169,7 +169,7 @@ public class PlayerScript : MonoBehaviour
         healthTemp = PlayerPrefs.GetInt("HealthTemp");
 
         cam = GameObject.FindGameObjectWithTag("MainCamera");
-        camcam = (Camera)cam.transform.GetChild(0).GetComponent<Camera>();
+        camcam = cam.transform.GetChild(0).GetComponent<Camera>();
         clock = GameObject.FindGameObjectWithTag("Clock");
         clockScript = clock.GetComponent<ClockScript>();
         gameover = GameObject.FindGameObjectWithTag("GameOver").transform.gameObject;
@@ -344,15 +344,15 @@ public class PlayerScript : MonoBehaviour
                 StartCoroutine(GetDeathPos(0.07f));
                 PAS.PlaySound(PAS.soundAudioAttack, PAS.Attack[UnityEngine.Random.Range(0, PAS.Attack.Count)], 1, 1.3f);
                 StartCoroutine(StopSword());
-                Vector2 myVel = coll.transform.position - transform.position;
-                myVel.Normalize();
+                Vector2 direction = coll.transform.position - transform.position;
+                direction.Normalize();
 
                 if (particle != null)
                 {
-                    StartCoroutine(CreateParticle(myVel, coll));
+                    StartCoroutine(CreateParticle(direction, coll));
                 }
 
-                coll.transform.GetComponent<Rigidbody2D>().AddForce(myVel * strenghPush * 100);
+                coll.transform.GetComponent<Rigidbody2D>().AddForce(direction * strenghPush * 100);
                 coll.transform.GetComponent<EnemyScript>().Damage(strenghAttack);
                 coll.transform.GetComponent<EnemyScript>().GetDamaged(1);
                 // Every contact cuts the player's speed to two thirds, whatever was hit.
@@ -369,15 +369,15 @@ public class PlayerScript : MonoBehaviour
 
                 PAS.PlaySound(PAS.soundAudioAttack, PAS.Attack[UnityEngine.Random.Range(0, PAS.Attack.Count)], 1, 1.3f);
                 StartCoroutine(StopSword());
-                Vector2 myVel = coll.transform.position - transform.position;
-                myVel.Normalize();
+                Vector2 direction = coll.transform.position - transform.position;
+                direction.Normalize();
 
                 if (particle != null)
                 {
-                    StartCoroutine(CreateParticle(myVel, coll));
+                    StartCoroutine(CreateParticle(direction, coll));
                 }
 
-                coll.transform.GetComponent<Rigidbody2D>().AddForce(myVel * strenghPush * 100);
+                coll.transform.GetComponent<Rigidbody2D>().AddForce(direction * strenghPush * 100);
                 coll.transform.GetComponent<Cactus>().Damage(strenghAttack);
                 coll.transform.GetComponent<Cactus>().GetDamaged(1);
                 rb2d.velocity = rb2d.velocity / 1.5f;
@@ -454,14 +454,14 @@ public class PlayerScript : MonoBehaviour
 
     /// <summary>
     /// Any call shows the stunned pose and stops the trail, but health only changes when not
-    /// already damaged this throw, x is positive and not invincible. The damaged flag is cleared on
+    /// already damaged this throw, amount is positive and not invincible. The damaged flag is cleared on
     /// the next touch press.
     /// </summary>
-    public void Damage(int x)
+    public void Damage(int amount)
     {
         StopCoroutine("CreateTrail");
         anim.SetBool("Stunned", true);
-        if (!damaged && x > 0 && !invicible)
+        if (!damaged && amount > 0 && !invicible)
         {
             iOSHapticFeedback.Instance.Trigger(iOSHapticFeedback.iOSFeedbackType.Failure);
             damaged = true;
@@ -473,7 +473,7 @@ public class PlayerScript : MonoBehaviour
             if (healthTemp > 0)
             {
                 StartCoroutine(DamageScreenAppear());
-                healthTemp = healthTemp - x;
+                healthTemp = healthTemp - amount;
                 if (healthTemp < 0)
                 {
                     healthTemp = 0;
@@ -481,7 +481,7 @@ public class PlayerScript : MonoBehaviour
             }
             else
             {
-                health = health - x;
+                health = health - amount;
                 StartCoroutine(DamageScreenAppear());
             }
 
@@ -502,7 +502,7 @@ public class PlayerScript : MonoBehaviour
                     }
                     else
                     {
-                        particleDeath = (GameObject)Instantiate(particleDeathObj);
+                        particleDeath = Instantiate(particleDeathObj);
                         particleDeath.SetActive(true);
                         particleDeath.transform.position = scaleGO.transform.position;
                     }
@@ -545,15 +545,15 @@ public class PlayerScript : MonoBehaviour
     }
 
 
-    void TrajDot(float DIST, float x, GameObject activ)  //Trajectory points toggle on/off based on velocity
+    void TrajDot(float DIST, float threshold, GameObject dot)  //Trajectory points toggle on/off based on velocity
     {
-        if (DIST > x && activ.activeSelf == false)
+        if (DIST > threshold && dot.activeSelf == false)
         {
-            activ.SetActive(true);
+            dot.SetActive(true);
         }
-        else if (DIST <= x && activ.activeSelf == true)
+        else if (DIST <= threshold && dot.activeSelf == true)
         {
-            activ.SetActive(false);
+            dot.SetActive(false);
         }
     }
 
