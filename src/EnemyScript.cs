@@ -72,7 +72,7 @@ public class EnemyScript : MonoBehaviour
     bool fall;
     bool dead;
     bool squish;
-    float i;
+    float fallspeed;
     public int enab;
     public float spread;
     public float strenghSpeed;
@@ -221,8 +221,7 @@ public class EnemyScript : MonoBehaviour
             // wand[i]. Other code relies on that pairing.
             for (int i = 0; i < wand.Length; i++)
             {
-                GameObject obj = Instantiate(Spell, transform.parent);
-                spells.Add(obj);
+                spells.Add(Instantiate(Spell, transform.parent));
                 spells[i].SetActive(false);
             }
         }
@@ -321,7 +320,7 @@ public class EnemyScript : MonoBehaviour
         if (enab > 0)
         {
             comboDamaged = 1;
-            i = 0;
+            fallspeed = 0;
             bombwait = bombwaitstart;
             GetComponent<Rigidbody2D>().isKinematic = false;
             if (range != null)
@@ -465,7 +464,7 @@ public class EnemyScript : MonoBehaviour
     /// Damage is ignored once the bomb has begun its explosion, so chained blasts cannot restart
     /// it.
     /// </summary>
-    public void Damage(int x)
+    public void Damage(int amount)
     {
         if (!exploding)
         {
@@ -473,7 +472,7 @@ public class EnemyScript : MonoBehaviour
             {
                 flash.StartCoroutine("Flashing");
             }
-            health -= x;
+            health -= amount;
             stunned = true;
             if (audi01 != null)
             {
@@ -780,7 +779,7 @@ public class EnemyScript : MonoBehaviour
     }
 
     //Throw
-    IEnumerator ThrowConstant(float x)
+    IEnumerator ThrowConstant(float timeBetween)
     {
         // Only on the first enable does this wait a fraction of a second before the first volley;
         // on later reuses from the pool the volley starts at once.
@@ -862,7 +861,7 @@ public class EnemyScript : MonoBehaviour
                 }
             }
         }
-        // The volley repeats every 0.5 + x seconds for as long as the enemy is alive and not
+        // The volley repeats every 0.5 + timeBetween seconds for as long as the enemy is alive and not
         // stunned. A stun ends the chain, and Stunin starts it again.
         yield return new WaitForSeconds(0.5f);
         if (health > 0)
@@ -874,10 +873,10 @@ public class EnemyScript : MonoBehaviour
                 rotate = true;
             }
             anim.SetBool("Attack", false);
-            yield return new WaitForSeconds(x);
+            yield return new WaitForSeconds(timeBetween);
             if (!stunned)
             {
-                volley = StartCoroutine(ThrowConstant(x));
+                volley = StartCoroutine(ThrowConstant(timeBetween));
             }
         }
     }
@@ -971,17 +970,17 @@ public class EnemyScript : MonoBehaviour
 
         if (fall)
         {
-            // While falling, velocity is damped and i builds a growing downward pull of -0.1 per
+            // While falling, velocity is damped and fallspeed builds a growing downward pull of -0.1 per
             // step. After 10 steps the pull is -1 per step.
             if (Mathf.Abs(rb2d.velocity.x) > 7 || rb2d.velocity.y > 3)
             {
-                rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 2, rb2d.velocity.y - rb2d.velocity.y / 2 + i);
-                i -= 0.1f;
+                rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 2, rb2d.velocity.y - rb2d.velocity.y / 2 + fallspeed);
+                fallspeed -= 0.1f;
             }
             else
             {
-                rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 10, rb2d.velocity.y - rb2d.velocity.y / 10 + i);
-                i -= 0.1f;
+                rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 10, rb2d.velocity.y - rb2d.velocity.y / 10 + fallspeed);
+                fallspeed -= 0.1f;
             }
         }
     }
