@@ -24,7 +24,7 @@ public class CamFollow : MonoBehaviour
     public Vector3 Pos;
 
 
-    bool follow, follow2;
+    bool follow, followingDown;
     public bool shake;
     Coroutine shaking;
 
@@ -56,10 +56,10 @@ public class CamFollow : MonoBehaviour
                 this.transform.position = Vector3.Lerp(this.transform.position, new Vector3(this.transform.position.x, camDestination.transform.position.y, this.transform.position.z), 0.1f + Time.deltaTime * 5);
 
             }
-            else if (PlayerScript.Instance.transform.position.y < cam.ViewportToWorldPoint(new Vector3(0, 0.1f, 0)).y && follow2 == false)
+            else if (PlayerScript.Instance.transform.position.y < cam.ViewportToWorldPoint(new Vector3(0, 0.1f, 0)).y && followingDown == false)
             {
                 //Wenn Ball nach unten weggeschleudert wird, folgt Kamera dem Spieler
-                follow2 = true;
+                followingDown = true;
                 StartCoroutine(FollowBallDown(0));
             }
     }
@@ -78,7 +78,7 @@ public class CamFollow : MonoBehaviour
             yield return new WaitForFixedUpdate();
             if (PlayerScript.Instance.aiming == true)//Wenn Spieler sich wieder bewegt, kein Follow
             {
-                follow2 = false;
+                followingDown = false;
                 yield break;
             }
             else
@@ -88,15 +88,15 @@ public class CamFollow : MonoBehaviour
         }
         else
         {
-            follow2 = false;
+            followingDown = false;
         }
     }
 
     // Aufrufen des "ScreenShake" Schuttelns
-    public void StartScreenShake(float a, float b)
+    public void StartScreenShake(float duration, float magnitude)
     {
         // Kept only for a shake that starts, so DeathShake stops the one that is running.
-        if (shake == false) shaking = StartCoroutine(ScreenShake(a, b));
+        if (shake == false) shaking = StartCoroutine(ScreenShake(duration, magnitude));
     }
     //"Shake" reset vor allem falls Spiel fertig ist und Kameraschütteln um ist
     public void DeathShake()
@@ -114,12 +114,12 @@ public class CamFollow : MonoBehaviour
         {
             shake = true;
        
-                GameObject mainCam = camShake.gameObject; //Hier camShake, die Kamera von der das Schuttelungen ausgehen...dabei wird das Hauptcam nicht geschüttelt
+                GameObject shakeCam = camShake.gameObject; //Hier camShake, die Kamera von der das Schuttelungen ausgehen...dabei wird das Hauptcam nicht geschüttelt
 
                 float elapsed = 0.0f;
 
 
-                Vector3 originalCamPos = mainCam.transform.localPosition; //Gucken wann die Schütteln starten soll
+                Vector3 originalCamPos = shakeCam.transform.localPosition; //Gucken wann die Schütteln starten soll
 
                 // The loop ends early while paused, since deltaTime would not advance.
                 while (elapsed < duration && Time.timeScale != 0)
@@ -140,7 +140,7 @@ public class CamFollow : MonoBehaviour
                     x *= magnitude * damper;
                     y *= magnitude * damper;
 
-                    mainCam.transform.localPosition = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+                    shakeCam.transform.localPosition = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
 
                     yield return null;
                 }
@@ -148,7 +148,7 @@ public class CamFollow : MonoBehaviour
 
                 // Resets to zero, not to the original position, so the shake camera is expected to
                 // sit on the parent.
-                mainCam.transform.localPosition = Vector3.zero;
+                shakeCam.transform.localPosition = Vector3.zero;
 
                 shake = false;
            
