@@ -36,7 +36,7 @@ public class HealthScript : MonoBehaviour
 
         for (int i = 0; i < health; i++)
         {
-            GameObject heartsactives = Instantiate(heart, transform.position, Quaternion.identity, transform.parent);
+            GameObject newHeart = Instantiate(heart, transform.position, Quaternion.identity, transform.parent);
             // The broken heart sits 1 unit deeper in z, behind the full heart.
             Instantiate(heartBroken, transform.position + new Vector3(0, 0, 1), Quaternion.identity, transform.parent);
 
@@ -47,7 +47,7 @@ public class HealthScript : MonoBehaviour
             else
                 transform.localPosition = new Vector3(transform.localPosition.x + dist, transform.localPosition.y, transform.localPosition.z);
 
-            AllHearts.Add(heartsactives);
+            AllHearts.Add(newHeart);
         }
         if (player != null)
             AddTempHeart(player.healthTemp);
@@ -70,13 +70,13 @@ public class HealthScript : MonoBehaviour
         number -= numbOfTempHeart;
         for (int i = 0; i < number; i++)
         {
-            GameObject heartsactives = Instantiate(heartTemp, transform.position, Quaternion.identity, transform.parent);
+            GameObject newHeart = Instantiate(heartTemp, transform.position, Quaternion.identity, transform.parent);
             // Continues the row wrap from where the full hearts ended.
             if ((i + player.healthStart + numbOfTempHeart) % 5 == 4)
                 transform.localPosition = new Vector3(transform.localPosition.x - (4 * dist), transform.localPosition.y - dist, transform.localPosition.z);
             else
                 transform.localPosition = new Vector3(transform.localPosition.x + dist, transform.localPosition.y, transform.localPosition.z);
-            AllHeartsTemp.Add(heartsactives);
+            AllHeartsTemp.Add(newHeart);
         }
     }
 
