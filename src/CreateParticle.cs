@@ -20,17 +20,17 @@ public class CreateParticle : MonoBehaviour
         {
             if (particle != null)
             {
-                GameObject prefab = Instantiate(particle);
+                GameObject particleCopy = Instantiate(particle);
                 // Kept inactive as a template; PlayerScript receives it with its spacing, wait and
                 // rotation settings.
-                prefab.SetActive(false);
+                particleCopy.SetActive(false);
 
                 if (parenting == true)
                 {
-                    prefab.transform.parent = GameObject.FindGameObjectWithTag("Player").transform.parent.GetChild(0).GetChild(0);
+                    particleCopy.transform.parent = GameObject.FindGameObjectWithTag("Player").transform.parent.GetChild(0).GetChild(0);
                     GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().particleParent = parenting;
                 }
-                GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().particle = prefab;
+                GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().particle = particleCopy;
                 GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().particledist = particleDist;
                 GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().particleWait = particleWait;
                 GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().particleRotate = rotate;
@@ -40,10 +40,10 @@ public class CreateParticle : MonoBehaviour
             {
                 // Fixed child path from the player's parent to the trail sprites; every child
                 // there needs a SpriteRenderer.
-                var player = GameObject.FindGameObjectWithTag("Player").transform.parent.GetChild(0).GetChild(0).GetChild(0).GetChild(1).gameObject;
-                for (int i = 0; i < player.transform.childCount; i++)
+                var trail = GameObject.FindGameObjectWithTag("Player").transform.parent.GetChild(0).GetChild(0).GetChild(0).GetChild(1).gameObject;
+                for (int i = 0; i < trail.transform.childCount; i++)
                 {
-                    player.transform.GetChild(i).GetComponent<SpriteRenderer>().color = trailColor;
+                    trail.transform.GetChild(i).GetComponent<SpriteRenderer>().color = trailColor;
                 }
             }
         }
