@@ -8,7 +8,7 @@ using UnityEngine;
 public class StoneScript : MonoBehaviour
 {
     public List<Transform> points;
-    int p;
+    int pointIndex;
     public GameObject stone;
     public GameObject Stone;
     public Rigidbody2D rb2d;
@@ -34,7 +34,7 @@ public class StoneScript : MonoBehaviour
         PSS = Stone.GetComponent<PlayStoneSounds>();
         rb2d = Stone.GetComponent<Rigidbody2D>();
         target = points[0];
-        p = 0;
+        pointIndex = 0;
         checkDirection = target.position - Stone.transform.position;
         moving = false;
         // A negative scale product means the stone is mirrored on one axis, so the probe children
@@ -103,20 +103,20 @@ public class StoneScript : MonoBehaviour
     /// <summary>
     /// Only Player, Enemy and Props tags react; other tags just hear the sound.
     /// </summary>
-    void Squash(GameObject obj)
+    void Squash(GameObject victim)
     {
         PSS.PlaySound(PSS.audi01, PSS.Squish, 1, 0.23f);
-        if (obj.tag == "Player")
+        if (victim.tag == "Player")
         {
-            obj.GetComponent<PlayerScript>().Squish();
+            victim.GetComponent<PlayerScript>().Squish();
         }
-        else if(obj.tag=="Enemy")
+        else if(victim.tag=="Enemy")
         {
-            obj.GetComponent<EnemyScript>().Squish();
+            victim.GetComponent<EnemyScript>().Squish();
         }
-        else if(obj.tag=="Props")
+        else if(victim.tag=="Props")
         {
-            obj.GetComponent<Cactus>().Squish();
+            victim.GetComponent<Cactus>().Squish();
         }
     }
 
@@ -178,13 +178,13 @@ public class StoneScript : MonoBehaviour
     {
         if (!moving)
         {
-            p = p + 1;
+            pointIndex = pointIndex + 1;
             // Wraps so the stone cycles through points in order.
-            if (p > points.Count - 1)
+            if (pointIndex > points.Count - 1)
             {
-                p = 0;
+                pointIndex = 0;
             }
-            target = points[p];
+            target = points[pointIndex];
             checkDirection = target.position - Stone.transform.position;
             PSS.PlaySound(PSS.audi01, PSS.Move, 1, 0.2f);
             speed = speedStart;
