@@ -370,12 +370,12 @@ public class DropLoot : MonoBehaviour
                 yield break;
             }
         }
-        GameObject gold = Instantiate(PointDrop, this.transform.position + pos, Quaternion.identity, PointsList.transform);
-        gold.name = PointDrop.name;
+        GameObject point = Instantiate(PointDrop, this.transform.position + pos, Quaternion.identity, PointsList.transform);
+        point.name = PointDrop.name;
         // Sets the position again after Instantiate with a parent, to keep the popup on the world
         // position.
-        gold.transform.position = this.transform.position + pos;
-        GetPointText(gold.transform, hole);
+        point.transform.position = this.transform.position + pos;
+        GetPointText(point.transform, hole);
     }
 
     void GetPointText(Transform point, bool hole)

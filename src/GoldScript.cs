@@ -101,7 +101,7 @@ public class GoldScript : MonoBehaviour
 				goldText.text = data.Gold.ToString();
 				goldTextAnim.SetTrigger("Pulse");
 
-				StartCoroutine(disapear());
+				StartCoroutine(Disappear());
 			}
 		}
 		if (coll.tag == "Hole")
@@ -117,7 +117,7 @@ public class GoldScript : MonoBehaviour
         }
 	}
 
-	IEnumerator disapear()
+	IEnumerator Disappear()
 	{
 		PlaySound(audi, Random.Range(0.85f, 1.1f), 0.6f);
         anim.SetTrigger("Disapear");
@@ -138,9 +138,9 @@ public class GoldScript : MonoBehaviour
 		StartCoroutine(OnHole());
     }
 
-	IEnumerator CloseEnough(float close)
+	IEnumerator CloseEnough(float delay)
     {
-        yield return new WaitForSeconds(close);
+        yield return new WaitForSeconds(delay);
 
         // Polls every 0.05 seconds until the player is within chaseDistance.
         if (Vector2.Distance(transform.position, PlayerScript._PlayerInstance.transform.position) < chaseDistance && hole == false)
