@@ -45,15 +45,15 @@ public class ChooseUpgrades : MonoBehaviour
         }
         
         //get 3 randoms element with deleting the element
-        int a = 0;
+        int pick = 0;
         for(int i =0; i < 3; i++)
         {
             // The int overload of Random.Range excludes the max, so every index of the shrinking
             // list can be picked.
-            a = Random.Range(0, randomListALL.Count);
-            randomList.Add(randomListALL[a]);
+            pick = Random.Range(0, randomListALL.Count);
+            randomList.Add(randomListALL[pick]);
             // Removing the pick means the three offers are never duplicates.
-            randomListALL.RemoveAt(a);
+            randomListALL.RemoveAt(pick);
         }
 
 
@@ -80,11 +80,11 @@ public class ChooseUpgrades : MonoBehaviour
 
         
         EnableUpgrade(up01);
-        StartCoroutine(PlaceUprade(up01, pos01));
+        StartCoroutine(PlaceUpgrade(up01, pos01));
         EnableUpgrade(up02);
-        StartCoroutine(PlaceUprade(up02, pos02));
+        StartCoroutine(PlaceUpgrade(up02, pos02));
         EnableUpgrade(up03);
-        StartCoroutine(PlaceUprade(up03, pos03));
+        StartCoroutine(PlaceUpgrade(up03, pos03));
 
     }
 
@@ -92,12 +92,12 @@ public class ChooseUpgrades : MonoBehaviour
     {
         up.SetActive(true);
         up.transform.position = this.transform.position;
-        // Starts almost invisible so PlaceUprade can grow it towards 0.0004 while moving.
+        // Starts almost invisible so PlaceUpgrade can grow it towards 0.0004 while moving.
         up.transform.localScale = new Vector3(0.0001f, 0.0001f, 0.1f);
     }
 
 
-    IEnumerator PlaceUprade(GameObject up, GameObject pos)
+    IEnumerator PlaceUpgrade(GameObject up, GameObject pos)
     {
         // Lerp only approaches the target, so the loop ends once the Vector3 equality tolerance is
         // met or the upgrade is disabled.

@@ -7,7 +7,7 @@ public class SelectDungeon : MonoBehaviour
     public reset resetScript;
     public GameObject indicator;
     public GameObject chestIcon, medalIcon;
-    private bool reseting;
+    private bool resetting;
 
     private void Awake()
     {
@@ -38,11 +38,11 @@ public class SelectDungeon : MonoBehaviour
 
     public void SwitchDungeon()
     {
-        // Nothing in this class clears reseting, so only the first call on this instance takes
+        // Nothing in this class clears resetting, so only the first call on this instance takes
         // effect.
-        if (reseting)
+        if (resetting)
             return;
-        reseting = true; 
+        resetting = true; 
         if (PlayerPrefs.GetInt("DungeonSelected", 0) == 0)
         {
             PlayerPrefs.SetInt("DungeonSelected", 1);

@@ -55,7 +55,7 @@ public class TutorialScript : MonoBehaviour
         {
             // Every release schedules its own check one second later, so rapid taps start several
             // coroutines.
-            StartCoroutine(waitAndactivate());
+            StartCoroutine(WaitAndActivate());
         }
 
         // The done flag makes the arrow stop and the music start only once, on the first frame
@@ -68,7 +68,7 @@ public class TutorialScript : MonoBehaviour
         }
     }
 
-    IEnumerator waitAndactivate()
+    IEnumerator WaitAndActivate()
     {
         yield return new WaitForSeconds(1f);
         // Below y 2 the hint plays its non-side animation. From 2 up to 3.9 it plays the side one.
