@@ -99,15 +99,13 @@ public class EndLevel : MonoBehaviour
 
     void RestoreHealth(int health)
     {
-        HealthScript heal = GameObject.FindGameObjectWithTag("HeartPlayer").GetComponent<HealthScript>();
-        heal.RestoreHearts(health);
+        GameObject.FindGameObjectWithTag("HeartPlayer").GetComponent<HealthScript>().RestoreHearts(health);
     }
 
 
     void AddTempHeart(int hearts)
     {
-        HealthScript heal = GameObject.FindGameObjectWithTag("HeartPlayer").GetComponent<HealthScript>();
-        heal.AddTempHeart(hearts);
+        GameObject.FindGameObjectWithTag("HeartPlayer").GetComponent<HealthScript>().AddTempHeart(hearts);
         PlayerPrefs.SetInt("HealthTemp", hearts);
     }
 
@@ -129,7 +127,7 @@ public class EndLevel : MonoBehaviour
             RewardValueText.text = "x" + goldReward;
             // The player is parented to the chest spot and frozen: made kinematic, collider and
             // controls off, and invincible, so nothing can harm or move them during the reward.
-            coll.transform.parent.transform.SetParent(playerSpot.transform);
+            coll.transform.parent.SetParent(playerSpot.transform);
             transform.GetChild(0).GetComponent<SpriteRenderer>().sortingLayerName = "UI";
             coll.transform.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
             coll.transform.GetComponent<Rigidbody2D>().isKinematic = true;
@@ -154,7 +152,7 @@ public class EndLevel : MonoBehaviour
     {
         vect = new Vector3(cam.transform.position.x, cam.transform.position.y + 1f, cam.transform.position.z + 1f);
         transform.GetChild(1).gameObject.SetActive(true);
-        grad.gameObject.SetActive(true);
+        grad.SetActive(true);
         gothere = true;
         // From here the chest moves toward the camera in Update, and a tap can start the opening.
         chestReady = true;
@@ -293,7 +291,7 @@ public class EndLevel : MonoBehaviour
         // other counts do nothing or shake.
         if (numberRumble == 1)
         {
-            animChest.GetComponent<Animator>().SetTrigger("Open");
+            animChest.SetTrigger("Open");
             PlaySound(Open);
             yield return new WaitForSeconds(0.5f);
             transform.GetChild(2).gameObject.SetActive(true);

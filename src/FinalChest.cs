@@ -171,12 +171,12 @@ public class FinalChest : MonoBehaviour {
     }
 
     void GiveGold (int gold) {
-        Text gold2 = GameObject.FindGameObjectWithTag("Gold").GetComponent<Text>();
+        Text goldText = GameObject.FindGameObjectWithTag("Gold").GetComponent<Text>();
         Animator goldAnim = GameObject.FindGameObjectWithTag("Gold").transform.parent.GetComponent<Animator>();
 
         data.EarnGold(gold);
 
-        gold2.text = data.Gold.ToString();
+        goldText.text = data.Gold.ToString();
         goldAnim.SetTrigger("Pulse");
     }
 	
@@ -185,7 +185,7 @@ public class FinalChest : MonoBehaviour {
 		// Target point 2.5 units above the camera and 1 unit behind it along z. Update eases
 		// toward it, and the tap shake centres on it.
 		vect = new Vector3(cam.transform.position.x, cam.transform.position.y + 2.5f, cam.transform.position.z + 1f);
-		grad.gameObject.SetActive(true);
+		grad.SetActive(true);
 		glow01.SetActive(true);
 		glow02.SetActive(true);
 		glow03.SetActive(true);
