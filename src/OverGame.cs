@@ -135,8 +135,7 @@ public class OverGame : MonoBehaviour
         }
 
 
-        GameObject mainClock = GameObject.FindGameObjectWithTag("Clock");
-        clockScript = mainClock.GetComponent<ClockScript>();
+        clockScript = GameObject.FindGameObjectWithTag("Clock").GetComponent<ClockScript>();
         if (contend == false)
         {
             // The continue offer is started by name so CoOneMoreTry and StopContinue can stop it
@@ -148,8 +147,7 @@ public class OverGame : MonoBehaviour
 
     void SendScore()
     {
-        GameObject gene = GameObject.FindGameObjectWithTag("Generation");
-        gene.GetComponent<HighScore>().SetQuestScore(false);
+        GameObject.FindGameObjectWithTag("Generation").GetComponent<HighScore>().SetQuestScore(false);
         // A tie with the best score shows neither new-best nor best-score text, since both
         // branches skip best == score.
         if (best < score)
@@ -199,15 +197,14 @@ public class OverGame : MonoBehaviour
         data = GameObject.FindGameObjectWithTag("gameData").GetComponent<DataScript>();
         if (infiniteMode==true) { best = data.BestScore; }
         else { best = data.BestScoreLevel; }
-        GameObject gener = GameObject.FindGameObjectWithTag("Generation");
-        score = gener.GetComponent<HighScore>().scoreDisplay;
-        distance = gener.GetComponent<HighScore>().distance;
+        GameObject generation = GameObject.FindGameObjectWithTag("Generation");
+        score = generation.GetComponent<HighScore>().scoreDisplay;
+        distance = generation.GetComponent<HighScore>().distance;
     }
 
     private void OnEnable()
     {
-        GameObject control = GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().touchControl;
-        control.SetActive(false);
+        GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().touchControl.SetActive(false);
         AAS = GameObject.FindGameObjectWithTag("AudioAmbiance").GetComponent<AudioAmbiance>();
 
         // During the tutorial a death below height 32 revives right away with no game-over screen.
@@ -298,8 +295,7 @@ public class OverGame : MonoBehaviour
 
     IEnumerator YouDead()
     {
-        GameObject genn = GameObject.FindGameObjectWithTag("Generation");
-        HighScore highscore = genn.GetComponent<HighScore>();
+        HighScore highscore = GameObject.FindGameObjectWithTag("Generation").GetComponent<HighScore>();
         highscore.SetQuestScore(true);
         if (highscore.EnemyDefeated == 0)
         {
@@ -418,11 +414,11 @@ public class OverGame : MonoBehaviour
 
         if (Facebook.Unity.FB.IsInitialized)
         {
-            var tutParams = new Dictionary<string, object>()
+            var fbParams = new Dictionary<string, object>()
             {
                 { "Reward", value }
             };
-            Facebook.Unity.FB.LogAppEvent("Ad_offered", parameters: tutParams);
+            Facebook.Unity.FB.LogAppEvent("Ad_offered", parameters: fbParams);
         }
     }
 
@@ -463,14 +459,14 @@ public class OverGame : MonoBehaviour
         Analytics.CustomEvent(analyticName, eventParams);
         if (Facebook.Unity.FB.IsInitialized)
         {
-            var tutParams = new Dictionary<string, object>()
+            var fbParams = new Dictionary<string, object>()
             {
                 {"BestScore",best },
                 {"Score",score },
                 {"TimeScore",clockScript.timeTotal },
                 {"Continue_Used",continueUsedAnalytics}
             };
-            Facebook.Unity.FB.LogAppEvent("Game_over", parameters: tutParams);
+            Facebook.Unity.FB.LogAppEvent("Game_over", parameters: fbParams);
         }
     }
 
