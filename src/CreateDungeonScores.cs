@@ -190,7 +190,7 @@ public class CreateDungeonScores : MonoBehaviour
     private void BestScoresFetched(Dictionary<string, int> loadedScores)
     {
         int i = 0;
-        // add newly loaded scores to the cachedScores dictionary.
+        // add newly loaded scores to the cachedBestScores dictionary.
         foreach (var pair in loadedScores)
         {
             cachedBestScores[pair.Key] = pair.Value;
