@@ -805,10 +805,8 @@ public class DailyChest : MonoBehaviour
             // The date part comes from now plus daysToAdd, and hour, minute and second come from
             // the reset values computed above, so the stored value points at the moment the
             // countdown ends.
-            long get = GetDateAsInt(System.DateTime.Now.AddDays(daysToAdd).Year, System.DateTime.Now.AddDays(daysToAdd).Month, System.DateTime.Now.AddDays(daysToAdd).Day,
+            data.ResetDailyChestDate = GetDateAsInt(System.DateTime.Now.AddDays(daysToAdd).Year, System.DateTime.Now.AddDays(daysToAdd).Month, System.DateTime.Now.AddDays(daysToAdd).Day,
             HourOfReset, MinuteOfReset, SecondsOfReset);
-
-            data.ResetDailyChestDate = get;
             Timer.SetActive(true);
             Filler.SetActive(false);
             if (IronSource.Agent.isRewardedVideoAvailable() && !gamerOverScript.watchedAd)
@@ -884,9 +882,8 @@ public class DailyChest : MonoBehaviour
         }
         // Setting the reset time to now ends the cooldown; ResetChest then fills up the next
         // quest.
-        long get = GetDateAsInt(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day,
+        data.ResetDailyChestDate = GetDateAsInt(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day,
             System.DateTime.Now.Hour, System.DateTime.Now.Minute, System.DateTime.Now.Second);
-        data.ResetDailyChestDate = get;
         ResetChest();
     }
     public void SkipQuest()
@@ -1135,21 +1132,13 @@ public class DailyChest : MonoBehaviour
         }
     }
 
-    private long GetDateAsInt(int y, int m, int d, int h, int min, int s)
+    private long GetDateAsInt(int year, int month, int day, int hour, int minute, int second)
     {
-
-        int year = y;
-        int mon = m;
-        int day = d;
-        int hour = h;
-        int minu = min;
-        int sec = s;
         // Packs a date-time into one sortable decimal number, each field given two digits except
         // the year: 2024-03-07 14:05:09 becomes 20240307140509. Comparing two packed values orders
         // them like the dates they came from, which is what the reset checks rely on. The
         // arithmetic runs in long; the packed value would overflow an int.
-        long number = ((long)year) * (long)Mathf.Pow(10, 10) + ((long)mon) * (long)Mathf.Pow(10, 8) +
-                    ((long)day * (long)Mathf.Pow(10, 6)) + ((long)hour) * (long)Mathf.Pow(10, 4) + ((long)minu) * (long)100 + sec;
-        return number;
+        return year * (long)Mathf.Pow(10, 10) + month * (long)Mathf.Pow(10, 8) +
+                    day * (long)Mathf.Pow(10, 6) + hour * (long)Mathf.Pow(10, 4) + minute * 100L + second;
     }
 }

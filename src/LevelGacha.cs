@@ -883,7 +883,7 @@ public class LevelGacha : MonoBehaviour
 
             menuSounds.PlayOpenSound();
             menuSounds.StopLoop();
-            animChest.GetComponent<Animator>().SetTrigger("Open");
+            animChest.SetTrigger("Open");
             yield return new WaitForSeconds(0.5f);
             chest.transform.GetChild(1).gameObject.SetActive(false);
             chest.transform.GetChild(2).gameObject.SetActive(true);

@@ -213,7 +213,7 @@ public class OpenGoldChestAd : MonoBehaviour
         {
             menuSounds.PlayOpenSound();
             menuSounds.StopLoop();
-            animChest.GetComponent<Animator>().SetTrigger("Open");
+            animChest.SetTrigger("Open");
             yield return new WaitForSeconds(0.5f);
             chest.transform.GetChild(1).gameObject.SetActive(true);
             chest.transform.GetChild(2).gameObject.SetActive(false);

@@ -559,19 +559,12 @@ public class ShopScript : MonoBehaviour
         }
     }
 
-    long GetDateAsInt(int y, int m, int d, int h, int min, int s) // Get time in int
+    long GetDateAsInt(int year, int month, int day, int hour, int minute, int second) // Get time in int
     {
-        var year = y;
-        var month = m;
-        var day = d;
-        var hour = h;
-        var mn = min;
-        var sec = s;
         // Packs the date into one sortable number with two decimal digits per field below the
         // year, so later moments compare greater. Example: 2024, 3, 7, 14:05:09 gives
         // 20240307140509. The year multiplier exceeds int range, so the sum is computed as long.
-        var iDate = year * 10000000000 + month * 100000000 + day * 1000000 + hour * 10000 + mn * 100 + sec;
-        return iDate;
+        return year * 10000000000 + month * 100000000 + day * 1000000 + hour * 10000 + minute * 100 + second;
     }
 
     void Update()
@@ -1449,7 +1442,7 @@ public class ShopScript : MonoBehaviour
             menuSounds.PlayOpenSound();
             menuSounds.StopLoop();
 
-            animChest.GetComponent<Animator>().SetTrigger("Open");
+            animChest.SetTrigger("Open");
             yield return new WaitForSeconds(0.5f);
 
             chest.transform.GetChild(1).gameObject.SetActive(false);
