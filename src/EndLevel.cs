@@ -45,7 +45,7 @@ public class EndLevel : MonoBehaviour
     private DataScript data;
     private int lvl;
     public GameObject grad;
-    private Vector3 vect;
+    private Vector3 chestTarget;
     private bool gothere;
     private bool moveSide;
     private bool rewardGot;
@@ -150,7 +150,7 @@ public class EndLevel : MonoBehaviour
 
     IEnumerator FloorChest()
     {
-        vect = new Vector3(cam.transform.position.x, cam.transform.position.y + 1f, cam.transform.position.z + 1f);
+        chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y + 1f, cam.transform.position.z + 1f);
         transform.GetChild(1).gameObject.SetActive(true);
         grad.SetActive(true);
         gothere = true;
@@ -270,7 +270,7 @@ public class EndLevel : MonoBehaviour
             }
         }
 
-        if (transform.position != vect)
+        if (transform.position != chestTarget)
         {
             // The chest grows toward 2x scale and moves toward the camera, covering 10% of the
             // remaining gap each frame; it stops once either one arrives.
@@ -279,7 +279,7 @@ public class EndLevel : MonoBehaviour
                 if (gothere)
                 {
                     transform.localScale = Vector3.Lerp(transform.localScale, new Vector3(2f, 2f, 1f), 0.1f);
-                    transform.position = Vector3.Lerp(transform.position, vect, 0.1f);
+                    transform.position = Vector3.Lerp(transform.position, chestTarget, 0.1f);
                 }
             }
         }
@@ -310,7 +310,7 @@ public class EndLevel : MonoBehaviour
         {
             PlaySound(tap);
             float elapsed = 0.0f;
-            Vector3 originalCamPos = vect;
+            Vector3 originalCamPos = chestTarget;
 
             while (elapsed < duration)
             {
@@ -334,7 +334,7 @@ public class EndLevel : MonoBehaviour
             yield return new WaitForSeconds(0.3f);
             // Snaps back to the target spot after the shake, since each shake step was an offset
             // from it.
-            transform.position = vect;
+            transform.position = chestTarget;
         }   
     }
 }

@@ -33,7 +33,7 @@ public class FinalChest : MonoBehaviour {
 	public GameObject glow02;
 	public GameObject glow03;
 	public GameObject cam;
-	private Vector3 vect;
+	private Vector3 chestTarget;
 	private bool chestReady;
 	private int numberRumble;
     private bool gothere;
@@ -184,7 +184,7 @@ public class FinalChest : MonoBehaviour {
 		transform.GetChild(0).GetComponent<SpriteRenderer>().sortingLayerName = "UI";
 		// Target point 2.5 units above the camera and 1 unit behind it along z. Update eases
 		// toward it, and the tap shake centres on it.
-		vect = new Vector3(cam.transform.position.x, cam.transform.position.y + 2.5f, cam.transform.position.z + 1f);
+		chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y + 2.5f, cam.transform.position.z + 1f);
 		grad.SetActive(true);
 		glow01.SetActive(true);
 		glow02.SetActive(true);
@@ -282,7 +282,7 @@ public class FinalChest : MonoBehaviour {
 		else {
 			PlaySound(tap);
 			float elapsed = 0.0f;
-			Vector3 originalCamPos = vect;
+			Vector3 originalCamPos = chestTarget;
 			
 			while (elapsed < duration) {
 			elapsed += Time.deltaTime;          
@@ -302,7 +302,7 @@ public class FinalChest : MonoBehaviour {
 			yield return null;
 			}
 		yield return new WaitForSeconds(0.3f);
-		transform.position = vect;
+		transform.position = chestTarget;
 
 		}
 	}
@@ -314,9 +314,9 @@ public class FinalChest : MonoBehaviour {
 			StartCoroutine(Rumble());
 			}
 		// Eases 10% of the remaining distance per frame toward double size and the target point.
-		if(transform.position != vect && transform.localScale != new Vector3(2f,2f,1f) && gothere) {
+		if(transform.position != chestTarget && transform.localScale != new Vector3(2f,2f,1f) && gothere) {
 			transform.localScale = Vector3.Lerp(transform.localScale, new Vector3(2f,2f,1f), 0.1f);
-			transform.position = Vector3.Lerp(transform.position, vect, 0.1f);
+			transform.position = Vector3.Lerp(transform.position, chestTarget, 0.1f);
 		}
 	}
 }
