@@ -44,7 +44,7 @@ public class OverGame : MonoBehaviour
     private bool showscreen;
     private int continueUsedAnalytics;
     private bool continueUsed;
-    private AudioAmbiance AAS;
+    private AudioAmbiance music;
     private ClockScript clockScript;
     private DataScript data;
     public LeaderboardScript leaderboardScript;
@@ -205,7 +205,7 @@ public class OverGame : MonoBehaviour
     private void OnEnable()
     {
         GameObject.FindGameObjectWithTag("Player").GetComponent<PlayerScript>().touchControl.SetActive(false);
-        AAS = GameObject.FindGameObjectWithTag("AudioAmbiance").GetComponent<AudioAmbiance>();
+        music = GameObject.FindGameObjectWithTag("AudioAmbiance").GetComponent<AudioAmbiance>();
 
         // During the tutorial a death below height 32 revives right away with no game-over screen.
         if (tuto==true && GameObject.FindGameObjectWithTag("Player").transform.position.y < 32)
@@ -219,7 +219,7 @@ public class OverGame : MonoBehaviour
         GetScore();
         if(tuto==false&&levelCompleted==false)
         {
-            AAS.VolDown(0.01f, 0.001f);
+            music.VolDown(0.01f, 0.001f);
         }
 
         // The continue offer is skipped when a continue was already used this run, before the
@@ -323,7 +323,7 @@ public class OverGame : MonoBehaviour
         banner.GetComponent<DailyChest>().dead = true;
         if (levelCompleted == false)
         {
-            AAS.VolDown(0, 0.001f);
+            music.VolDown(0, 0.001f);
         }
         dead = true;
         StartCoroutine(ShowScreen());
@@ -483,7 +483,7 @@ public class OverGame : MonoBehaviour
         }
         else
         {
-            AAS.VolUp(0.1f, 0.001f);
+            music.VolUp(0.1f, 0.001f);
             banner.GetComponent<DailyChest>().ContinueUsed = true;
         }
         // Ends the countdown so it cannot fall through to YouDead after the revive.
