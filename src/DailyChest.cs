@@ -1013,7 +1013,7 @@ public class DailyChest : MonoBehaviour
 
             // The shake is centred on the chest's target point, not on the camera, and ends by
             // snapping the chest back onto it.
-            Vector3 originalCamPos = chestTarget;
+            Vector3 shakeCentre = chestTarget;
 
             while (elapsed < duration)
             {
@@ -1030,7 +1030,7 @@ public class DailyChest : MonoBehaviour
                 x *= magnitude * damper;
                 y *= magnitude * damper;
 
-                chest.transform.position = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+                chest.transform.position = new Vector3(shakeCentre.x + x, shakeCentre.y + y, shakeCentre.z);
 
                 yield return null;
             }

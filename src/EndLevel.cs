@@ -310,7 +310,7 @@ public class EndLevel : MonoBehaviour
         {
             PlaySound(tap);
             float elapsed = 0.0f;
-            Vector3 originalCamPos = chestTarget;
+            Vector3 shakeCentre = chestTarget;
 
             while (elapsed < duration)
             {
@@ -327,7 +327,7 @@ public class EndLevel : MonoBehaviour
                 x *= magnitude * damper;
                 y *= magnitude * damper;
 
-                transform.position = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+                transform.position = new Vector3(shakeCentre.x + x, shakeCentre.y + y, shakeCentre.z);
 
                 yield return null;
             }

@@ -282,7 +282,7 @@ public class FinalChest : MonoBehaviour {
 		else {
 			PlaySound(tap);
 			float elapsed = 0.0f;
-			Vector3 originalCamPos = chestTarget;
+			Vector3 shakeCentre = chestTarget;
 			
 			while (elapsed < duration) {
 			elapsed += Time.deltaTime;          
@@ -297,7 +297,7 @@ public class FinalChest : MonoBehaviour {
 			x *= magnitude * damper;
 			y *= magnitude * damper;
 	
-			transform.position = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+			transform.position = new Vector3(shakeCentre.x + x, shakeCentre.y + y, shakeCentre.z);
 	
 			yield return null;
 			}

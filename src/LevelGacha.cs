@@ -922,7 +922,7 @@ public class LevelGacha : MonoBehaviour
         float elapsed = 0.0f;
         // The shake offsets from the resting target, not from the current position, so the chest
         // cannot drift.
-        Vector3 originalCamPos = chestTarget;
+        Vector3 shakeCentre = chestTarget;
         while (elapsed < duration)
         {
             elapsed += Time.deltaTime;
@@ -934,7 +934,7 @@ public class LevelGacha : MonoBehaviour
             float y = Random.value * 2.0f - 1.0f;
             x *= magnitude * damper;
             y *= magnitude * damper;
-            chest.transform.position = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+            chest.transform.position = new Vector3(shakeCentre.x + x, shakeCentre.y + y, shakeCentre.z);
             yield return null;
         }
         yield return new WaitForSeconds(0.3f);

@@ -241,7 +241,7 @@ public class OpenGoldChestAd : MonoBehaviour
         {
             menuSounds.PlayTapSound();
             float elapsed = 0.0f;
-            Vector3 originalCamPos = chestTarget;
+            Vector3 shakeCentre = chestTarget;
 
             while (elapsed < duration)
             {
@@ -254,7 +254,7 @@ public class OpenGoldChestAd : MonoBehaviour
                 float y = Random.value * 2.0f - 1.0f;
                 x *= magnitude * damper;
                 y *= magnitude * damper;
-                chest.transform.position = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+                chest.transform.position = new Vector3(shakeCentre.x + x, shakeCentre.y + y, shakeCentre.z);
                 yield return null;
             }
             yield return new WaitForSeconds(0.3f);

@@ -1492,7 +1492,7 @@ public class ShopScript : MonoBehaviour
                 chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50);
             }
 
-            Vector3 originalCamPos = chestTarget;
+            Vector3 shakeCentre = chestTarget;
 
             while (elapsed < duration)
             {
@@ -1510,7 +1510,7 @@ public class ShopScript : MonoBehaviour
                 x *= magnitude * damper;
                 y *= magnitude * damper;
 
-                chest.transform.position = new Vector3(originalCamPos.x + x, originalCamPos.y + y, originalCamPos.z);
+                chest.transform.position = new Vector3(shakeCentre.x + x, shakeCentre.y + y, shakeCentre.z);
 
                 yield return null;
             }
