@@ -36,7 +36,7 @@ public class Cactus : MonoBehaviour
     public bool squish;
 
     Rigidbody2D rb2d;
-    float fallSpeed;
+    float fallspeed;
     //Objekt erneut aktiviert
     public int enab;
 
@@ -235,7 +235,7 @@ public class Cactus : MonoBehaviour
             //Objekt auf aktivierungs position setzen
             transform.localPosition = Vector3.zero;
             //Fall Geschwindigkeit  0
-            fallSpeed = 0;
+            fallspeed = 0;
             //Bool falsch
             fall = false;
             squish = false;
@@ -316,19 +316,19 @@ public class Cactus : MonoBehaviour
                 rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 2, rb2d.velocity.y);
             }
 
-            // While falling, fallSpeed is a growing downward push: it drops by 0.1 each step, added to y.
+            // While falling, fallspeed is a growing downward push: it drops by 0.1 each step, added to y.
             // Velocity is damped by half above 7 sideways or 5 upward, and by a tenth otherwise.
             if (fall)
             {
                 if (Mathf.Abs(rb2d.velocity.x) > 7 || rb2d.velocity.y > 5)
                 {
-                    rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 2, rb2d.velocity.y - rb2d.velocity.y / 2 + fallSpeed);
-                    fallSpeed -= 0.1f;
+                    rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 2, rb2d.velocity.y - rb2d.velocity.y / 2 + fallspeed);
+                    fallspeed -= 0.1f;
                 }
                 else
                 {
-                    rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 10, rb2d.velocity.y - rb2d.velocity.y / 10 + fallSpeed);
-                    fallSpeed -= 0.1f;
+                    rb2d.velocity = new Vector2(rb2d.velocity.x - rb2d.velocity.x / 10, rb2d.velocity.y - rb2d.velocity.y / 10 + fallspeed);
+                    fallspeed -= 0.1f;
                 }
             }
         }
@@ -336,8 +336,8 @@ public class Cactus : MonoBehaviour
         else if (fall)
         {
             // Without a Rigidbody2D, the transform moves directly, accelerating by 0.01 per step.
-            transform.position = transform.position + new Vector3(0, fallSpeed, 0);
-            fallSpeed -= 0.01f;
+            transform.position = transform.position + new Vector3(0, fallspeed, 0);
+            fallspeed -= 0.01f;
         }
 
     }
