@@ -824,7 +824,7 @@ public class DailyChest : MonoBehaviour
         // The chest flies to a point 50 units in front of the camera and one unit higher. Update
         // moves it there while gothere is set.
         chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
-        grad.gameObject.SetActive(true);
+        grad.SetActive(true);
         gothere = true;
         chestReady = true;
         numberRumble = 0;

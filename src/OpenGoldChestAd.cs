@@ -66,7 +66,7 @@ public class OpenGoldChestAd : MonoBehaviour
         // chestTarget sits one unit higher and is the target the chest glides to in Update.
         chest.transform.position = new Vector3(cam.transform.position.x, cam.transform.position.y, cam.transform.position.z + 50);
         chestTarget = new Vector3(cam.transform.position.x, cam.transform.position.y + 1, cam.transform.position.z + 50);
-        grad.gameObject.SetActive(true);
+        grad.SetActive(true);
         
         // Child 2 is shown while the chest waits for taps; Rumble hides it and shows child 1 once
         // the chest opens.
